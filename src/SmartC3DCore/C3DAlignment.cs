@@ -11,8 +11,6 @@ using Autodesk.Civil.Runtime;
 using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices;
 using Autodesk.Civil.Settings;
-using SmartDrawing;
-using SmartDrawingUtils;
 
 namespace VellaVo.C3DTools
 {

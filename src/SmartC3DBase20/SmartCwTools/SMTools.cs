@@ -10,7 +10,6 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Colors;
 using Autodesk.AutoCAD.GraphicsSystem;
-using CWTools.Common;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 namespace VellaVo.C3DTools

@@ -14,7 +14,6 @@ using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices;
 
 using Application = Autodesk.AutoCAD.ApplicationServices.Application;
-using SmARX;
 using VellaVo.C3DTools;
 
 namespace VellaVo.C3DTools
