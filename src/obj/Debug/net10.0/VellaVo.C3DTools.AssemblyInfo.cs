@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("VellaVo.C3DTools")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+5bc21d0dd3969659694faa2dae5b3ecf253a4720")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+dad1489d86542215c99214f1665e8b8231e939ff")]
 [assembly: System.Reflection.AssemblyProductAttribute("VellaVo.C3DTools")]
 [assembly: System.Reflection.AssemblyTitleAttribute("VellaVo.C3DTools")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]
