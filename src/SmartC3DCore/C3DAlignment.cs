@@ -163,7 +163,7 @@ namespace VellaVo.C3DTools
                         {
                             Alignment alnm = trans.GetObject(algnId, OpenMode.ForRead) as Alignment;
                             string aName = alnm.SiteName;
-                            if (aName != "")
+                            if (aName == siteName)
                             {
                                 algnLst.Add(alnm.Name);
                             }
@@ -1624,6 +1624,7 @@ namespace VellaVo.C3DTools
 
             ObjectIdCollection slAlgnIds = civilDoc.GetSitelessAlignmentIds();
             ObjectIdCollection algnIds = civilDoc.GetAlignmentIds();
+            ObjectId sampleId = ObjectId.Null;
 
             if (ExistAlignment(algnName, siteName))
             {
@@ -1645,7 +1646,7 @@ namespace VellaVo.C3DTools
                                     string s = group.Name;
                                     if (s == groupName)
                                     {
-                                        ObjectId sampleId = SampleLine.Create(sectionName, groupId, point2DLst);
+                                        sampleId = SampleLine.Create(sectionName, groupId, point2DLst);
                                     }
                                 }
                             }
@@ -1655,10 +1656,11 @@ namespace VellaVo.C3DTools
                             string message = e.Message;
                         }
                     }
+                    trans.Commit();
                 }
 
             }
-            return ObjectId.Null;
+            return sampleId;
         }
     }
 }
