@@ -1501,7 +1501,7 @@ namespace VellaVo.C3DTools
 
             TypedValue[] tVal = resBuf.AsArray();
             int cnt = numOfArgs - 2;
-            for ( int i = 1; i < cnt; i++ )
+            for ( int i = 1; i <= cnt; i++ )
             {
                 if ( ( tVal[i].TypeCode != (int)LispDataType.Text )
                     )
