@@ -98,16 +98,17 @@ namespace Autodesk.Civil.DatabaseServices
             return new ObjectIdCollection(Database.Objects<ProfileViewPart>().Where(p => p.ModelPartId == ObjectId).Select(p => p.ProfileViewId).Distinct());
         }
 
-        internal Alignment ReferenceAlignment
+        // Station and offset of a point on the reference alignment; a part without one has neither.
+        internal double[] StationOffsetOf(Point3d point)
         {
-            get
+            if (RefAlignmentId.IsNull)
             {
-                if (RefAlignmentId.IsNull)
-                {
-                    throw new AutoCAD.Runtime.Exception("eNoReferenceAlignment");
-                }
-                return Drawing.Open<Alignment>(RefAlignmentId);
+                throw new AutoCAD.Runtime.Exception("eNoReferenceAlignment");
             }
+            double station = 0;
+            double offset = 0;
+            Drawing.Open<Alignment>(RefAlignmentId).StationOffset(point.X, point.Y, ref station, ref offset);
+            return new[] { station, offset };
         }
     }
 
@@ -181,27 +182,9 @@ namespace Autodesk.Civil.DatabaseServices
             get { return run.Length3d * Length2DToInsideEdge / run.Length2d; }
         }
 
-        public double EndStation
-        {
-            get
-            {
-                double station = 0;
-                double offset = 0;
-                ReferenceAlignment.StationOffset(EndPoint.X, EndPoint.Y, ref station, ref offset);
-                return station;
-            }
-        }
+        public double EndStation { get { return StationOffsetOf(EndPoint)[0]; } }
 
-        public double EndOffset
-        {
-            get
-            {
-                double station = 0;
-                double offset = 0;
-                ReferenceAlignment.StationOffset(EndPoint.X, EndPoint.Y, ref station, ref offset);
-                return offset;
-            }
-        }
+        public double EndOffset { get { return StationOffsetOf(EndPoint)[1]; } }
 
         // The Z of this pipe's end at a structure.
         internal double CentreZAt(ObjectId structureId)
@@ -225,27 +208,9 @@ namespace Autodesk.Civil.DatabaseServices
         public double WallThickness { get; set; }
         public StructureControlSumpType ControlSumpBy { get; set; }
 
-        public double Station
-        {
-            get
-            {
-                double station = 0;
-                double offset = 0;
-                ReferenceAlignment.StationOffset(Location.X, Location.Y, ref station, ref offset);
-                return station;
-            }
-        }
+        public double Station { get { return StationOffsetOf(Location)[0]; } }
 
-        public double Offset
-        {
-            get
-            {
-                double station = 0;
-                double offset = 0;
-                ReferenceAlignment.StationOffset(Location.X, Location.Y, ref station, ref offset);
-                return offset;
-            }
-        }
+        public double Offset { get { return StationOffsetOf(Location)[1]; } }
 
         private List<Pipe> ConnectedPipes
         {
