@@ -457,46 +457,56 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public class Vertex2d : Entity
+    public abstract class Vertex : Entity
     {
-        public Vertex2d(Point3d position, double bulge, double startWidth, double endWidth, double tangent)
+        internal Vertex(Point3d position)
         {
             Position = position;
+        }
+
+        public Point3d Position { get; internal set; }
+
+        internal virtual double SegmentBulge { get { return 0; } }
+    }
+
+    public class Vertex2d : Vertex
+    {
+        public Vertex2d(Point3d position, double bulge, double startWidth, double endWidth, double tangent) : base(position)
+        {
             Bulge = bulge;
         }
 
-        public Point3d Position { get; internal set; }
         public double Bulge { get; }
         public Vertex2dType VertexType { get; set; } = Vertex2dType.SimpleVertex;
+
+        internal override double SegmentBulge { get { return Bulge; } }
     }
 
-    public class PolylineVertex3d : Entity
+    public class PolylineVertex3d : Vertex
     {
-        public PolylineVertex3d(Point3d position)
+        public PolylineVertex3d(Point3d position) : base(position)
         {
-            Position = position;
         }
 
-        public Point3d Position { get; internal set; }
         public Vertex3dType VertexType { get; set; } = Vertex3dType.SimpleVertex;
     }
 
-    public class Polyline2d : Curve
+    // A polyline whose vertices are objects it owns: it must be in the drawing before they are appended.
+    public abstract class VertexPolyline : Curve
     {
-        private readonly List<Vertex2d> vertices = new List<Vertex2d>();
+        private readonly List<Vertex> vertices = new List<Vertex>();
 
-        // The polyline must be in the drawing: its vertices are objects it owns.
-        public ObjectId AppendVertex(Vertex2d vertexToAdd)
+        internal ObjectId Append(Vertex vertex)
         {
-            vertices.Add(vertexToAdd);
-            return Database.Add(vertexToAdd, ObjectId);
+            vertices.Add(vertex);
+            return Database.Add(vertex, ObjectId);
         }
 
         internal override List<Segment> Segments
         {
             get
             {
-                return Enumerable.Range(0, vertices.Count - 1).Select(i => new Segment(vertices[i].Position, vertices[i + 1].Position, vertices[i].Bulge)).ToList();
+                return Enumerable.Range(0, vertices.Count - 1).Select(i => new Segment(vertices[i].Position, vertices[i + 1].Position, vertices[i].SegmentBulge)).ToList();
             }
         }
 
@@ -506,28 +516,19 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public class Polyline3d : Curve
+    public class Polyline2d : VertexPolyline
     {
-        private readonly List<PolylineVertex3d> vertices = new List<PolylineVertex3d>();
+        public ObjectId AppendVertex(Vertex2d vertexToAdd)
+        {
+            return Append(vertexToAdd);
+        }
+    }
 
-        // The polyline must be in the drawing: its vertices are objects it owns.
+    public class Polyline3d : VertexPolyline
+    {
         public ObjectId AppendVertex(PolylineVertex3d vertexToAdd)
         {
-            vertices.Add(vertexToAdd);
-            return Database.Add(vertexToAdd, ObjectId);
-        }
-
-        internal override List<Segment> Segments
-        {
-            get
-            {
-                return Enumerable.Range(0, vertices.Count - 1).Select(i => new Segment(vertices[i].Position, vertices[i + 1].Position, 0)).ToList();
-            }
-        }
-
-        public override void TransformBy(Matrix3d transform)
-        {
-            vertices.ForEach(v => v.Position = v.Position.TransformBy(transform));
+            return Append(vertexToAdd);
         }
     }
 
