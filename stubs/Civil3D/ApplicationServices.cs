@@ -174,7 +174,6 @@ namespace Autodesk.AutoCAD.EditorInput
     public enum PromptStatus
     {
         Cancel = -5002,
-        None = 5000,
         OK = 5100
     }
 

@@ -362,11 +362,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         private readonly Dictionary<string, ObjectId> records = new Dictionary<string, ObjectId>(StringComparer.OrdinalIgnoreCase);
 
-        public bool Has(string name)
-        {
-            return records.ContainsKey(name);
-        }
-
         public ObjectId this[string name]
         {
             get { return records[name]; }

@@ -134,7 +134,6 @@ namespace Autodesk.AutoCAD.Geometry
     {
         public Plane(Point3d origin, Vector3d xAxis, Vector3d yAxis)
         {
-            Origin = origin;
             XAxis = xAxis.GetNormal();
             Normal = xAxis.CrossProduct(yAxis).GetNormal();
         }
@@ -142,15 +141,13 @@ namespace Autodesk.AutoCAD.Geometry
         // The X axis of a plane given by its normal follows the arbitrary axis rule.
         public Plane(Point3d origin, Vector3d normal)
         {
-            Origin = origin;
             Normal = normal.GetNormal();
             Vector3d ax = Math.Abs(Normal.X) < 1.0 / 64 && Math.Abs(Normal.Y) < 1.0 / 64
                 ? Vector3d.YAxis.CrossProduct(Normal) : Vector3d.ZAxis.CrossProduct(Normal);
             XAxis = ax.GetNormal();
         }
 
-        public Point3d Origin { get; }
-        public Vector3d Normal { get; }
+        internal Vector3d Normal { get; }
         internal Vector3d XAxis { get; }
     }
 
@@ -264,22 +261,6 @@ namespace Autodesk.AutoCAD.Geometry
             }
             return new Matrix3d(r);
         }
-
-        public static bool operator ==(Matrix3d a, Matrix3d b)
-        {
-            for (int i = 0; i < 16; i++)
-            {
-                if (Math.Abs(a[i / 4, i % 4] - b[i / 4, i % 4]) > 1e-10)
-                {
-                    return false;
-                }
-            }
-            return true;
-        }
-
-        public static bool operator !=(Matrix3d a, Matrix3d b) { return !(a == b); }
-        public override bool Equals(object obj) { return obj is Matrix3d other && this == other; }
-        public override int GetHashCode() { return 0; }
     }
 
     public struct Scale3d

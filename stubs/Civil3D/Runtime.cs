@@ -38,9 +38,6 @@ namespace Autodesk.AutoCAD.Colors
 {
     public enum ColorMethod
     {
-        ByLayer = 192,
-        ByBlock = 193,
-        ByColor = 194,
         ByAci = 195
     }
 
