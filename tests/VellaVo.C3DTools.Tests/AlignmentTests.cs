@@ -22,11 +22,7 @@ namespace VellaVo.C3DTools.Tests
 
         private static List<double> Pvis(ObjectId profileId)
         {
-            using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
-            {
-                Profile profile = (Profile)tr.GetObject(profileId, OpenMode.ForRead);
-                return profile.PVIs.SelectMany(p => new[] { p.Station, p.Elevation }).ToList();
-            }
+            return Open<Profile>(profileId).PVIs.SelectMany(p => new[] { p.Station, p.Elevation }).ToList();
         }
 
         private static void Near(double[] expected, IEnumerable<double> actual)
@@ -104,10 +100,7 @@ namespace VellaVo.C3DTools.Tests
             Assert.Equal(1128.53981633, startEnd[1], 6);
             Assert.False(C3DAlignment.SMGetAlgnSta("Main Road", "South", out stations, out equations, out startEnd));
 
-            using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
-            {
-                ((Alignment)tr.GetObject(SampleDrawing.Id("Main Road"), OpenMode.ForWrite)).StationEquations.Add(0, 500, StationEquationType.Decreasing);
-            }
+            Open<Alignment>("Main Road").StationEquations.Add(0, 500, StationEquationType.Decreasing);
             Assert.Equal(500, C3DAlignment.GetAlignmentStartStation("Main Road", "North", true));
             Assert.Equal(0, C3DAlignment.GetAlignmentStartStation("Main Road", "North", false));
             Assert.True(C3DAlignment.SMGetAlgnSOD("Main Road", "North", new Point3d(20, 0, 0), "", out double[] sod));
@@ -165,7 +158,7 @@ namespace VellaVo.C3DTools.Tests
             ObjectId eg = C3DAlignment.SMPrfAddFromSurface("Main Road", "North", "EG", "Style", "C-EG", "Labels", "EG", 0);
             Near(new[] { 0, 10, 100, 11, 100 + 25 * Math.PI, 12.5 }, Pvis(eg));
             Assert.Equal(eg, C3DAlignment.SMPrfAddFromSurface("Main Road", "North", "EG", "Style", "C-EG2", "Labels", "EG", 0));
-            Assert.Equal("C-EG2", LayerOf(eg));
+            Assert.Equal("C-EG2", Open<Profile>(eg).Layer);
             ObjectId offset = C3DAlignment.SMPrfAddFromSurface("Main Road", "North", "EG", "Style", "C-EG", "Labels", "EG", -30);
             Assert.NotEqual(eg, offset);
             Assert.Equal(11, Pvis(offset)[1]);
@@ -181,14 +174,6 @@ namespace VellaVo.C3DTools.Tests
             Assert.Equal(new[] { 10.0, 1, 50, 2, 90, 3 }, Pvis(C3DAlignment.GetProfileId("New", "Main Road")));
         }
 
-        private static string LayerOf(ObjectId id)
-        {
-            using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
-            {
-                return ((Profile)tr.GetObject(id, OpenMode.ForRead)).Layer;
-            }
-        }
-
         [Fact]
         public void SampleLinesAreListedFoundAndCreated()
         {
@@ -199,12 +184,8 @@ namespace VellaVo.C3DTools.Tests
             Assert.Equal(ObjectId.Null, C3DAlignment.GetSampleLineGroupId("Main Road", "North", "SLG-2"));
             Point2dCollection points = new Point2dCollection { new Point2d(50, -10), new Point2d(50, 10) };
             ObjectId line = C3DAlignment.CreateSampleLine("Main Road", "North", "SLG-1", points, "SL-50");
-            using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
-            {
-                SampleLine sample = (SampleLine)tr.GetObject(line, OpenMode.ForRead);
-                Assert.Equal("SL-50", sample.Name);
-                Assert.Equal(group, sample.GroupId);
-            }
+            Assert.Equal("SL-50", Open<SampleLine>(line).Name);
+            Assert.Equal(group, Open<SampleLine>(line).GroupId);
             Assert.Equal(ObjectId.Null, C3DAlignment.CreateSampleLine("Main Road", "North", "SLG-2", points, "SL-60"));
         }
 

@@ -20,6 +20,12 @@ namespace VellaVo.C3DTools.Tests
             return SMTools.InSide(new PromptNestedEntityResult(PromptStatus.OK, point, transform, containers, id));
         }
 
+        // A polyline's first vertex is the object added right after it.
+        private static ObjectId FirstVertexOf(string name)
+        {
+            return SMTools.HandleToObjectId((SampleDrawing.Id(name).Handle.Value + 1).ToString("X"));
+        }
+
         private static void AssertPoint(double x, double y, object point)
         {
             Point3d p = (Point3d)point;
@@ -34,7 +40,7 @@ namespace VellaVo.C3DTools.Tests
             string handle = id.Handle.ToString();
             Assert.Equal(id, SMTools.HandleToObjectId(handle));
             Assert.True(SMTools.Move(id, new Point3d(0, 0, 0), new Point3d(5, 5, 0)));
-            Assert.Equal(new Point3d(6, 5, 0), EndOf(id));
+            Assert.Equal(new Point3d(6, 5, 0), Open<Line>(id).EndPoint);
             Assert.True(SMTools.Erase(handle));
             Assert.True(id.IsErased);
             Assert.Equal(ObjectId.Null, SMTools.HandleToObjectId(handle));
@@ -44,14 +50,6 @@ namespace VellaVo.C3DTools.Tests
             Assert.False(SMTools.Erase("FFFFF"));
             Assert.Equal(ObjectId.Null, SMTools.HandleToObjectId("FFFFF"));
             Assert.False(SMTools.Move(ObjectId.Null, new Point3d(), new Point3d(1, 0, 0)));
-        }
-
-        private static Point3d EndOf(ObjectId id)
-        {
-            using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
-            {
-                return ((Line)tr.GetObject(id, OpenMode.ForRead)).EndPoint;
-            }
         }
 
         [Fact]
@@ -83,20 +81,12 @@ namespace VellaVo.C3DTools.Tests
         [Fact]
         public void PicksOfVerticesLeadersAndCivilCurvesGiveTheirSegment()
         {
-            using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
-            {
-                Polyline2d p2d = (Polyline2d)tr.GetObject(SampleDrawing.Id("P2D1"), OpenMode.ForRead);
-                Polyline3d p3d = (Polyline3d)tr.GetObject(SampleDrawing.Id("P3D1"), OpenMode.ForRead);
-                ObjectId vertex2d = HostApplicationServices.WorkingDatabase.GetObjectId(false, new Handle(p2d.Handle.Value + 1), 0);
-                ObjectId vertex3d = HostApplicationServices.WorkingDatabase.GetObjectId(false, new Handle(p3d.Handle.Value + 1), 0);
+            object[] v2 = Pick(FirstVertexOf("P2D1"), new Point3d(50, -80, 0), Matrix3d.Identity, new ObjectId[0]);
+            Assert.Equal("LINE", v2[0]);
+            AssertPoint(70, -80, v2[2]);
 
-                object[] v2 = Pick(vertex2d, new Point3d(50, -80, 0), Matrix3d.Identity, new ObjectId[0]);
-                Assert.Equal("LINE", v2[0]);
-                AssertPoint(70, -80, v2[2]);
-
-                object[] v3 = Pick(vertex3d, new Point3d(80, -80, 0), Matrix3d.Identity, new ObjectId[0]);
-                Assert.Equal(new object[] { "LINE", new Point3d(80, -80, 1), new Point3d(100, -80, 2), null, null }, v3);
-            }
+            object[] v3 = Pick(FirstVertexOf("P3D1"), new Point3d(80, -80, 0), Matrix3d.Identity, new ObjectId[0]);
+            Assert.Equal(new object[] { "LINE", new Point3d(80, -80, 1), new Point3d(100, -80, 2), null, null }, v3);
 
             object[] leader = Pick("LD1", 5, -105);
             Assert.Equal("LINE", leader[0]);

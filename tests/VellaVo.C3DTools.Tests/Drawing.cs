@@ -23,9 +23,14 @@ namespace VellaVo.C3DTools.Tests
 
         protected static T Open<T>(string name) where T : DBObject
         {
+            return Open<T>(SampleDrawing.Id(name));
+        }
+
+        protected static T Open<T>(ObjectId id) where T : DBObject
+        {
             using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
             {
-                return (T)tr.GetObject(SampleDrawing.Id(name), OpenMode.ForRead);
+                return (T)tr.GetObject(id, OpenMode.ForRead);
             }
         }
     }
