@@ -565,21 +565,19 @@ namespace Autodesk.Civil.DatabaseServices
 
     public class SampleLine : Entity
     {
-        private SampleLine(string name, ObjectId groupId, Point2dCollection points)
+        private SampleLine(string name, ObjectId groupId)
         {
             Name = name;
             GroupId = groupId;
-            Vertices = new List<Point2d>(points);
         }
 
         public string Name { get; }
         public ObjectId GroupId { get; }
-        internal List<Point2d> Vertices { get; }
 
         public static ObjectId Create(string sampleLineName, ObjectId groupId, Point2dCollection points)
         {
             SampleLineGroup group = Drawing.Open<SampleLineGroup>(groupId);
-            return Drawing.Append(group.Database, new SampleLine(sampleLineName, groupId, points));
+            return Drawing.Append(group.Database, new SampleLine(sampleLineName, groupId));
         }
     }
 }

@@ -53,7 +53,6 @@ namespace Autodesk.AutoCAD.Geometry
 
         public static Vector3d operator -(Point3d a, Point3d b) { return new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
         public static Point3d operator +(Point3d a, Vector3d v) { return new Point3d(a.X + v.X, a.Y + v.Y, a.Z + v.Z); }
-        public static Point3d operator -(Point3d a, Vector3d v) { return new Point3d(a.X - v.X, a.Y - v.Y, a.Z - v.Z); }
         public static bool operator ==(Point3d a, Point3d b) { return a.Equals(b); }
         public static bool operator !=(Point3d a, Point3d b) { return !a.Equals(b); }
 
@@ -110,8 +109,6 @@ namespace Autodesk.AutoCAD.Geometry
         }
 
         public static Vector3d operator *(double s, Vector3d v) { return new Vector3d(s * v.X, s * v.Y, s * v.Z); }
-        public static Vector3d operator +(Vector3d a, Vector3d b) { return new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
-        public static Vector3d operator -(Vector3d a, Vector3d b) { return new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z); }
         public override string ToString() { return "(" + X + "," + Y + "," + Z + ")"; }
     }
 
