@@ -241,7 +241,7 @@ namespace VellaVo.C3DTools
 			double calc_num = Round(num, precision);
 			double tol;
 			tol = (precision <= 8) ? Math.Pow(10, -1 - precision) : 0.000000001;
-			double i_num = Math.Floor(num);
+			double i_num = Math.Floor(calc_num);
 			if (smEqual(calc_num, i_num, tol))
 			{
 				return 0;

@@ -271,7 +271,7 @@ namespace Autodesk.AutoCAD.EditorInput
         {
         }
 
-        // The object snap named by the mode (end, mid, cen) on the curves of the current space near the point.
+        // The object snap named by the mode (end, mid, cen) on the curves of the current space near the point in plan.
         public Point3d Snap(string snapMode, Point3d input)
         {
             string mode = snapMode.TrimStart('_').ToLowerInvariant();
@@ -280,7 +280,7 @@ namespace Autodesk.AutoCAD.EditorInput
             foreach (ObjectId id in space)
             {
                 Curve curve = id.Object as Curve;
-                if (curve == null || curve.GetClosestPointTo(input, false).DistanceTo(input) > Aperture)
+                if (curve == null || Segment.Flat(curve.GetClosestPointTo(input, Vector3d.ZAxis, false)).DistanceTo(Segment.Flat(input)) > Aperture)
                 {
                     continue;
                 }
@@ -290,7 +290,7 @@ namespace Autodesk.AutoCAD.EditorInput
             {
                 throw new Runtime.Exception("eInvalidInput");
             }
-            return found.OrderBy(p => p.DistanceTo(input)).First();
+            return found.OrderBy(p => Segment.Flat(p).DistanceTo(Segment.Flat(input))).First();
         }
     }
 }

@@ -516,7 +516,7 @@ namespace Autodesk.Civil.DatabaseServices
         }
     }
 
-    // The range is the user's once automatic is off, and the minimum stays below the maximum.
+    // The range is the user's once automatic is off, and the minimum never goes above the maximum.
     public class SectionView : Entity
     {
         private double elevationMin;
@@ -533,13 +533,13 @@ namespace Autodesk.Civil.DatabaseServices
         public double ElevationMin
         {
             get { return elevationMin; }
-            set { CheckRange(value < elevationMax); elevationMin = value; }
+            set { CheckRange(value <= elevationMax); elevationMin = value; }
         }
 
         public double ElevationMax
         {
             get { return elevationMax; }
-            set { CheckRange(elevationMin < value); elevationMax = value; }
+            set { CheckRange(elevationMin <= value); elevationMax = value; }
         }
 
         private void CheckRange(bool ok)

@@ -59,6 +59,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public Point3d PointAt(double t)
         {
+            if (t == 0 || t == 1)
+            {
+                return t == 0 ? Start : End;
+            }
             double z = Start.Z + (End.Z - Start.Z) * t;
             if (Bulge == 0)
             {
@@ -336,11 +340,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public override void TransformBy(Matrix3d transform)
         {
+            double elevation = Elevation;
             for (int i = 0; i < vertices.Count; i++)
             {
-                Point3d p = new Point3d(vertices[i].X, vertices[i].Y, Elevation).TransformBy(transform);
+                Point3d p = new Point3d(vertices[i].X, vertices[i].Y, elevation).TransformBy(transform);
                 vertices[i] = new Point2d(p.X, p.Y);
                 bulges[i] = transform.Determinant < 0 ? -bulges[i] : bulges[i];
+                Elevation = p.Z;
             }
             Rebuild();
         }

@@ -211,7 +211,7 @@ namespace VellaVo.C3DTools.Tests
         }
 
         [Fact]
-        public void SectionViewElevationsAreSetOnlyWithTheMinimumBelowTheMaximum()
+        public void SectionViewElevationsAreSetOnlyWithTheMinimumNotAboveTheMaximum()
         {
             string view = "\"" + H("SV-1") + "\"";
             Assert.Equal("T", Host.Run("(smSetSectionViewElevations " + view + " 5 25.5)"));
@@ -222,6 +222,7 @@ namespace VellaVo.C3DTools.Tests
             Assert.Equal(new[] { 5, 25.5 }, new[] { section.ElevationMin, section.ElevationMax });
             Assert.Equal("T", Host.Run("(smSetSectionViewElevations " + view + " 40 50)"));
             Assert.Equal(new[] { 40.0, 50 }, new[] { section.ElevationMin, section.ElevationMax });
+            Assert.Equal("T", Host.Run("(smSetSectionViewElevations " + view + " 50 60)"));
             Assert.Equal("; error: bad argument type: numberp a \nnil", Host.Run("(smSetSectionViewElevations " + view + " \"a\" 50)"));
             Assert.Equal("; error: too few arguments \nnil", Host.Run("(smSetSectionViewElevations)"));
         }

@@ -41,6 +41,8 @@ namespace VellaVo.C3DTools.Tests
             Assert.Equal(id, SMTools.HandleToObjectId(handle));
             Assert.True(SMTools.Move(id, new Point3d(0, 0, 0), new Point3d(5, 5, 0)));
             Assert.Equal(new Point3d(6, 5, 0), Open<Line>(id).EndPoint);
+            Assert.True(SMTools.Move(SampleDrawing.Id("PL1"), new Point3d(0, 0, 0), new Point3d(0, 0, 5)));
+            Assert.Equal(5, Open<Polyline>("PL1").Elevation);
             Assert.True(SMTools.Erase(handle));
             Assert.True(id.IsErased);
             Assert.Equal(ObjectId.Null, SMTools.HandleToObjectId(handle));
@@ -102,6 +104,8 @@ namespace VellaVo.C3DTools.Tests
             Assert.Equal(50, (double)alignment[3], 6);
             AssertPoint(100, 50, alignment[4]);
 
+            Assert.Equal(new object[] { "LINE", new Point3d(0, 0, 0), new Point3d(100, 0, 0), null, null }, Pick("Main Road", 50, 3));
+
             Assert.Equal("NOT", Pick("B1", 100, -100)[0]);
             Assert.Equal("NOT", SMTools.InSide(new PromptNestedEntityResult(PromptStatus.Cancel, new Point3d(), Matrix3d.Identity, new ObjectId[0], SampleDrawing.Id("L1")))[0]);
         }
@@ -122,6 +126,7 @@ namespace VellaVo.C3DTools.Tests
 
             object[] arc = Pick(SampleDrawing.Id("A1"), new Point3d(100, -100, 0), Matrix3d.Displacement(new Vector3d(0, 10, 0)), block);
             AssertPoint(40, -40, arc[4]);
+            Assert.Equal(20, (double)Pick(SampleDrawing.Id("A1"), new Point3d(100, -100, 0), twice, block)[3], 9);
 
             object[] bulged = Pick(SampleDrawing.Id("PL1"), new Point3d(60, -180, 0), twice, block);
             Assert.Equal("ARC", bulged[0]);
@@ -135,6 +140,7 @@ namespace VellaVo.C3DTools.Tests
             Assert.Equal(new Point3d(20, -50, 0), SMPoints.OSnap(new Point3d(19.5, -50.2, 0), "_end"));
             Assert.Equal(new Point3d(10, -50, 0), SMPoints.OSnap(new Point3d(9, -50.5, 0), "mid"));
             Assert.Equal(new Point3d(70, -50, 0), SMPoints.OSnap(new Point3d(75.2, -50, 0), "_cen"));
+            Assert.Equal(new Point3d(100, -80, 2), SMPoints.OSnap(new Point3d(100, -80, 0), "_end"));
             Assert.Equal(new Point3d(500, 500, 0), SMPoints.OSnap(new Point3d(500, 500, 0), "_end"));
         }
     }

@@ -131,6 +131,7 @@ namespace VellaVo.C3DTools.Tests
             Assert.Equal(SMMath.DTR(45 + 36.0 / 60), SMMath.RTRnd(SMMath.DTR(45.6)), 12);
             Assert.Equal(2, SMMath.NumDP(2.5, 2));
             Assert.Equal(0, SMMath.NumDP(3.0, 2));
+            Assert.Equal(0, SMMath.NumDP(2.999, 2));
             Assert.Equal(7, SMMath.smMax(3, 7, -1));
             Assert.Equal(Math.PI / 2, SMMath.smAngle(new Point3d(1, 1, 0), new Point3d(1, 5, 0)), 12);
         }

@@ -713,7 +713,7 @@ namespace VellaVo.C3DTools
                                     one[0] = "ARC";
                                     one[1] = sAd;
                                     one[2] = eAd;
-                                    one[3] = radius;
+                                    one[3] = chkS;
                                     one[4] = center;
 
                                 }
