@@ -276,11 +276,12 @@ namespace Autodesk.AutoCAD.EditorInput
         {
             string mode = snapMode.TrimStart('_').ToLowerInvariant();
             BlockTableRecord space = (BlockTableRecord)database.CurrentSpaceId.Object;
+            Point3d plan = Segment.Flat(input);
             List<Point3d> found = new List<Point3d>();
             foreach (ObjectId id in space)
             {
                 Curve curve = id.Object as Curve;
-                if (curve == null || Segment.Flat(curve.GetClosestPointTo(input, Vector3d.ZAxis, false)).DistanceTo(Segment.Flat(input)) > Aperture)
+                if (curve == null || Segment.Flat(curve.GetClosestPointTo(input, Vector3d.ZAxis, false)).DistanceTo(plan) > Aperture)
                 {
                     continue;
                 }
@@ -290,7 +291,7 @@ namespace Autodesk.AutoCAD.EditorInput
             {
                 throw new Runtime.Exception("eInvalidInput");
             }
-            return found.OrderBy(p => Segment.Flat(p).DistanceTo(Segment.Flat(input))).First();
+            return found.OrderBy(p => Segment.Flat(p).DistanceTo(plan)).First();
         }
     }
 }

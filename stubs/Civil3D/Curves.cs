@@ -59,9 +59,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public Point3d PointAt(double t)
         {
-            if (t == 0 || t == 1)
+            if (t == 0)
             {
-                return t == 0 ? Start : End;
+                return Start;
+            }
+            if (t == 1)
+            {
+                return End;
             }
             double z = Start.Z + (End.Z - Start.Z) * t;
             if (Bulge == 0)
