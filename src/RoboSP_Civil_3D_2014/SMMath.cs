@@ -298,7 +298,7 @@ namespace VellaVo.C3DTools
 			double lenOfRad = rad * altFactor;
 			double lenOfLen = len * altFactor;
 			double chordLenAlt = chordLen * altFactor;
-			double tan2 = delta < Math.PI ? lenOfRad * Math.Tan(delta / 2.0) : 0.0;
+			double tan2 = tangent * altFactor;
 
 			ptd.delta = delta;
 			ptd.radius = rad;

@@ -31,7 +31,9 @@ namespace VellaVo.C3DTools
 				}
 			}
 			catch
-			{ }
+			{
+				entityId = ObjectId.Null;
+			}
 			return entityId;
 		}
 	}

@@ -595,7 +595,7 @@ namespace VellaVo.C3DTools
                                     
                                     if (0 < linkCodesUsed.Count)
                                     {
-                                        SOECLst = LnkSOE(linkCodesUsed, lnkCol, profElev, alignObj, ref SOELst);
+                                        SOECLst.AddRange(LnkSOE(linkCodesUsed, lnkCol, profElev, alignObj, ref SOELst));
                                     }
 
                                     if (0 < mainFlCodesUsed.Count)

@@ -654,6 +654,7 @@ namespace VellaVo.C3DTools
                             }
                         }
                         algnStaLst.Sort((SMAlgnStaData x, SMAlgnStaData y) => x.station.CompareTo(y.station));
+                        staSta = alnm.EndingStation;
                         SMAlgnStaData sta1 = new SMAlgnStaData();
                         sta1.station = staSta;
                         staEqu = SMGetStationEquation(algnId, staSta);
@@ -1449,6 +1450,7 @@ namespace VellaVo.C3DTools
                             catch (Exception e)
                             {
                                 string message = e.Message;
+                                throw;
                             }
                             trans.Commit();
                         }

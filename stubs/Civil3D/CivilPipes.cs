@@ -182,7 +182,7 @@ namespace Autodesk.Civil.DatabaseServices
             get { return run.Length3d * Length2DToInsideEdge / run.Length2d; }
         }
 
-        public double EndStation { get { return StationOffsetOf(EndPoint)[0]; } }
+        public double StartOffset { get { return StationOffsetOf(StartPoint)[1]; } }
 
         public double EndOffset { get { return StationOffsetOf(EndPoint)[1]; } }
 

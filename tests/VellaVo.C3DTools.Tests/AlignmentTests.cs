@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
@@ -172,6 +173,21 @@ namespace VellaVo.C3DTools.Tests
             Assert.Equal(new[] { 10.0, 4, 30, 5, 90, 6 }, Pvis(SampleDrawing.Id("Main Road FG")));
             C3DAlignment.SMPrfAddPVI("Main Road", "North", "New", "Style", "C-PROF", "Labels", replace);
             Assert.Equal(new[] { 10.0, 1, 50, 2, 90, 3 }, Pvis(C3DAlignment.GetProfileId("New", "Main Road")));
+
+            // A profile of one PVI is not rebuilt, and the warning says so.
+            Open<Profile>(again).PVIs.AddPVI(20, 7);
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                C3DAlignment.SMPrfAddPVI("Main Road", "North", "Design", "Style", "C-PROF", "Labels", replace);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.Contains("Warning! Could not create profile: Design", output.ToString());
         }
 
         [Fact]

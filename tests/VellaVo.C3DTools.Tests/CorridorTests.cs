@@ -1,3 +1,5 @@
+using System.Linq;
+using Autodesk.Civil.DatabaseServices;
 using Xunit;
 
 namespace VellaVo.C3DTools.Tests
@@ -40,6 +42,13 @@ namespace VellaVo.C3DTools.Tests
             Assert.Equal("nil", Call("smSOEatSta", " \"Baseline (1)\" 150.0 '(\"ETW\") nil"));
             Assert.Equal("nil", Call("smSOEatSta", " \"Baseline (1)\" 25.0 nil nil"));
             Assert.EndsWith("\nnil", Call("smSOEatSta", " \"Baseline (1)\" 30.0 '(\"ETW\") nil"));
+
+            // A station on the boundary of two regions keeps the points of the first.
+            Baseline main = Open<Corridor>("Corridor 1").Baselines.First(b => b.Name == "Baseline (1)");
+            BaselineRegion next = new BaselineRegion(100, 170);
+            next.AppliedAssemblies.Add(main.BaselineRegions.First().AppliedAssemblies.GetItemAt(100));
+            main.BaselineRegions.Add(next);
+            Assert.Equal("(100.0 ((100.0 3.5 11.93 \"ETW\")))", Call("smSOEatSta", " \"Baseline (1)\" 100.0 '(\"ETW\") nil"));
         }
 
         [Fact]

@@ -146,6 +146,7 @@ namespace VellaVo.C3DTools.Tests
             Assert.Equal(25.4, half.radiusAlt, 12);
             Assert.Equal(new Point3d(1, 0, 0), half.radPnt);
             Assert.Equal(0, half.tangent);
+            Assert.Equal(0, SMMath.smBulge2Arc(new Point3d(0, 0, 0), new Point3d(5, 1, 0), 1, false).tangentAlt);
 
             SMMath.Arc3Pnts arc = SMMath.smArc3Pnts(new Point3d(0, 0, 0), new Point3d(1, 1, 0), new Point3d(2, 0, 0));
             Assert.Equal(1, arc.radPnt.X, 12);

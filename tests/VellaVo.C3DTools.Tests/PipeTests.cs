@@ -15,10 +15,11 @@ namespace VellaVo.C3DTools.Tests
         [Fact]
         public void PipeDataListsTheStraightAndTheCurvedPipe()
         {
-            Assert.Equal("(\"P1\" \"Storm pipe\" \"Storm\" \"450 mm Concrete Pipe\" \"Reinforced Concrete\" 0.45 -99999.0 -99999.0 60.0 -5.0 0.05 "
+            Assert.Equal("(\"P1\" \"Storm pipe\" \"Storm\" \"450 mm Concrete Pipe\" \"Reinforced Concrete\" 0.45 9.775 8.775 -5.0 -5.0 0.05 "
                 + "50.0 50.009999 48.8 48.809759 -0.02 (210.0 5.0) (260.0 5.0) (0.0 0.0) 10.275 10.0 9.775 9.275 9.0 8.775 0.0 0.0 0.0 "
                 + "\"S1\" \"" + H("S1") + "\" \"S2\" \"" + H("S2") + "\")", Call("smGetPipeData", "P1"));
             Assert.Contains("(260.0 5.0) (280.0 25.0) (259.625 25.375) 9.275 9.0 8.775 8.775 8.5 8.275 20.378451 4.730792 6.264782 \"S2\"", Call("smGetPipeData", "P2"));
+            Assert.Contains(" 0.45 8.775 8.275 -25.0 -5.0 0.05 ", Call("smGetPipeData", "P2"));
         }
 
         [Fact]

@@ -240,8 +240,8 @@ namespace VellaVo.C3DTools
                     double pEOffSet = -99999;
                     try
                     {
-                        pSOffSet = opPipe.EndOffset;
-                        pEOffSet = opPipe.EndStation;
+                        pSInvert = opPipe.StartPoint.Z - pInDia / 2;
+                        pEInvert = opPipe.EndPoint.Z - pInDia / 2;
                     }
                     catch
                     {
@@ -249,8 +249,8 @@ namespace VellaVo.C3DTools
 
                     try
                     {
-                        pSOffSet = opPipe.EndOffset;
-                        pEOffSet = opPipe.EndStation;
+                        pSOffSet = opPipe.StartOffset;
+                        pEOffSet = opPipe.EndOffset;
                     }
                     catch
                     {
