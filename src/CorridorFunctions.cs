@@ -3,29 +3,17 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.DatabaseServices;
-using C2D = Autodesk.Civil.DatabaseServices;
-using Aco = Autodesk.AutoCAD.ApplicationServices;
-using Ad2 = Autodesk.AutoCAD.ApplicationServices.Core.Application;
-using Acaa = Autodesk.AutoCAD.Colors;
-using Adc = Autodesk.Civil.DatabaseServices;
-using Adex = Autodesk.AutoCAD.DatabaseServices.Extents3d;
-using Adg = Autodesk.AutoCAD.Geometry;
-using Adh = Autodesk.AutoCAD.DatabaseServices.Handle;
-using Ado = Autodesk.AutoCAD.DatabaseServices.ObjectId;
-using Adp = Autodesk.AutoCAD.DatabaseServices.Polyline;
-using Adr = Autodesk.AutoCAD.DatabaseServices.RXClass;
-using Adrbt = Autodesk.AutoCAD.DatabaseServices.ResultBuffer;
-using Ads = Autodesk.AutoCAD.DatabaseServices.Database;
-using Ata = Autodesk.AutoCAD.DatabaseServices.TypedValue;
-using AED = Autodesk.AutoCAD.EditorInput;
-using Ag2 = Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.ApplicationServices.Core;
+using Autodesk.AutoCAD.EditorInput;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.Civil.DatabaseServices;
 
 namespace VellaVo.C3DTools
 {
     class C3DCorridors
     {
         private List<double> stationList = new List<double>();
-        private List<Ag2.Point3d> corridorSOEList = new List<Ag2.Point3d>();
+        private List<Point3d> corridorSOEList = new List<Point3d>();
 
         public class PointWCode
         {
@@ -54,8 +42,8 @@ namespace VellaVo.C3DTools
         [LispFunction("smGetCorridorBaselineList")]
         public ResultBuffer smGetCorridorBaselineList(ResultBuffer resBuf)
         {
-            var doc = Aco.Core.Application.DocumentManager.MdiActiveDocument;
-            AED.Editor ed11 = doc.Editor;
+            var doc = Application.DocumentManager.MdiActiveDocument;
+            Editor ed11 = doc.Editor;
             
             ResultBuffer retval = new ResultBuffer();
 
@@ -79,8 +67,8 @@ namespace VellaVo.C3DTools
                 return null; 
             }
 
-            var docspb = Aco.Core.Application.DocumentManager.MdiActiveDocument;
-            Ads acDbspb = docspb.Database;
+            var docspb = Application.DocumentManager.MdiActiveDocument;
+            Database acDbspb = docspb.Database;
             
             string handle = Convert.ToString(((Autodesk.AutoCAD.DatabaseServices.TypedValue)(resParr.GetValue(0))).Value);
             
@@ -96,10 +84,10 @@ namespace VellaVo.C3DTools
                     int noNameCtr = 1;
                     List<string> baseNamLst = new List<string>();
                     
-                    Adc.Corridor cordrObj = (Adc.Corridor)tr.GetObject(coridorId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite);
-                    Adc.BaselineCollection baseCol = cordrObj.Baselines;
+                    Corridor cordrObj = (Corridor)tr.GetObject(coridorId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite);
+                    BaselineCollection baseCol = cordrObj.Baselines;
                     
-                    foreach (Adc.Baseline baseObj in baseCol)
+                    foreach (Baseline baseObj in baseCol)
                     {
                         string baseName = baseObj.Name;
                         if (baseName == "")
@@ -142,8 +130,8 @@ namespace VellaVo.C3DTools
         [LispFunction("smGetCorridorBaselineData")]
         public ResultBuffer smGetCorridorBaselineData(ResultBuffer resBuf)
         {
-            var doc = Aco.Core.Application.DocumentManager.MdiActiveDocument;
-            AED.Editor ed11 = doc.Editor;
+            var doc = Application.DocumentManager.MdiActiveDocument;
+            Editor ed11 = doc.Editor;
             
             ResultBuffer retval = new ResultBuffer();
 
@@ -178,8 +166,8 @@ namespace VellaVo.C3DTools
                 return null; 
             }
 
-            var docspb = Aco.Core.Application.DocumentManager.MdiActiveDocument;
-            Ads acDbspb = docspb.Database;
+            var docspb = Application.DocumentManager.MdiActiveDocument;
+            Database acDbspb = docspb.Database;
 
             string handle = Convert.ToString(((Autodesk.AutoCAD.DatabaseServices.TypedValue)(resParr.GetValue(0))).Value);
             string baseNam = Convert.ToString(((Autodesk.AutoCAD.DatabaseServices.TypedValue)(resParr.GetValue(1))).Value);
@@ -192,7 +180,7 @@ namespace VellaVo.C3DTools
                     Autodesk.AutoCAD.DatabaseServices.Handle corridorHand = new Autodesk.AutoCAD.DatabaseServices.Handle(handleVal);
                     Autodesk.AutoCAD.DatabaseServices.ObjectId coridorId = acDbspb.GetObjectId(false, corridorHand, 0);
                     
-                    Adc.Corridor cordrObj = (Adc.Corridor)tr.GetObject(coridorId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite);
+                    Corridor cordrObj = (Corridor)tr.GetObject(coridorId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite);
 
                     double[] stations = null;
                     string[] mnCodes = null;
@@ -203,31 +191,31 @@ namespace VellaVo.C3DTools
                     string profName = "";
                     string site = "";
                     
-                    Adc.BaselineCollection baseCol = cordrObj.Baselines;
+                    BaselineCollection baseCol = cordrObj.Baselines;
                     
-                    foreach (Adc.Baseline baseObj in baseCol)
+                    foreach (Baseline baseObj in baseCol)
                     {
                         string baseName = baseObj.Name;
                        
                         if (baseNam == baseName)
                         {
-                            Ado alignId = baseObj.AlignmentId;
-                            Adc.Alignment alignObj = (Adc.Alignment)tr.GetObject(alignId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
+                            ObjectId alignId = baseObj.AlignmentId;
+                            Alignment alignObj = (Alignment)tr.GetObject(alignId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
                             hndAlign = alignObj.Handle.ToString();
                             alignName = alignObj.Name;
                             site = alignObj.SiteName;
                             
-                            Ado profId = baseObj.ProfileId;
-                            Adc.Profile profObj = (Adc.Profile)tr.GetObject(profId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
+                            ObjectId profId = baseObj.ProfileId;
+                            Profile profObj = (Profile)tr.GetObject(profId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
                             hndProf = profObj.Handle.ToString();
                             profName = profObj.Name;
 
                             stations = baseObj.SortedStations();
                            
-                            Adc.BaselineFeatureLines mnBld = baseObj.MainBaselineFeatureLines;
+                            BaselineFeatureLines mnBld = baseObj.MainBaselineFeatureLines;
                             mnCodes = mnBld.CodeNames();
                             
-                            Adc.BaselineFeatureLinesCollection ofColBld = baseObj.OffsetBaselineFeatureLinesCol;
+                            BaselineFeatureLinesCollection ofColBld = baseObj.OffsetBaselineFeatureLinesCol;
                             ofCodes = ofColBld.CodeNames();
                         }
                     }
@@ -305,24 +293,24 @@ namespace VellaVo.C3DTools
             return tgtStaLst;
         }
 
-        private Ag2.Point3d OffAlgn(Adc.Alignment algnObj, double elv, Adc.CalculatedPoint ptObj)
+        private Point3d OffAlgn(Alignment algnObj, double elv, CalculatedPoint ptObj)
         {
-            Adc.AppliedSubassembly appSub = ((Adc.CalculatedSubentity)ptObj).SubassemblyBelongedTo;
-            Adc.BaseBaseline baseln = appSub.BaselineHookedTo;
-            Ado algnId = baseln.AlignmentId;
-            Adc.CorridorBaselineType baseType = baseln.BaselineType;
-            Ag2.Point3d targetPt = ptObj.StationOffsetElevationToBaseline;
+            AppliedSubassembly appSub = ((CalculatedSubentity)ptObj).SubassemblyBelongedTo;
+            BaseBaseline baseln = appSub.BaselineHookedTo;
+            ObjectId algnId = baseln.AlignmentId;
+            CorridorBaselineType baseType = baseln.BaselineType;
+            Point3d targetPt = ptObj.StationOffsetElevationToBaseline;
             
-            if (baseType == Adc.CorridorBaselineType.AlignmentBaseline)
+            if (baseType == CorridorBaselineType.AlignmentBaseline)
             {
                 double calcX = targetPt.X;
                 double calcY = targetPt.Y;
                 double calcZ = targetPt.Z + elv;
-                targetPt = new Ag2.Point3d(calcX, calcY, calcZ);
+                targetPt = new Point3d(calcX, calcY, calcZ);
             }
             else
             {
-                Ag2.Point3d basePt = baseln.StationOffsetElevationToXYZ(targetPt);
+                Point3d basePt = baseln.StationOffsetElevationToXYZ(targetPt);
                 
                 double sta = 0.0;
                 double off = 0.0;
@@ -332,34 +320,34 @@ namespace VellaVo.C3DTools
                 double calcY = off;
                 double calcZ = basePt.Z;
                 
-                targetPt = new Ag2.Point3d(calcX, calcY, calcZ);
+                targetPt = new Point3d(calcX, calcY, calcZ);
             }
             double roundX = Convert.ToDouble(targetPt.X.ToString("F5"));
             double roundY = Convert.ToDouble(targetPt.Y.ToString("F5"));
             double roundZ = Convert.ToDouble(targetPt.Z.ToString("F5"));
             
-            targetPt = new Ag2.Point3d(roundX, roundY, roundZ);
+            targetPt = new Point3d(roundX, roundY, roundZ);
 
             return targetPt;
         }
 
-        private List<PointWCode> LnkSOE(List<string> lnkLst, Adc.CalculatedLinkCollection lnkCol, double elv, Adc.Alignment algnObj, ref List<Ag2.Point3d> SOELst)
+        private List<PointWCode> LnkSOE(List<string> lnkLst, CalculatedLinkCollection lnkCol, double elv, Alignment algnObj, ref List<Point3d> SOELst)
         {
             List<PointWCode> SOECLst = new List<PointWCode>();
                     
-            foreach (Adc.CalculatedLink link in lnkCol)
+            foreach (CalculatedLink link in lnkCol)
             {
-                Adc.CalculatedPointCollection cp = link.CalculatedPoints;
-                Adc.CorridorCodeCollection cc = link.CorridorCodes;
-                Adc.CalculatedPoint cp1 = cp[0];
-                Adc.CalculatedPoint cp2 = cp[1];
+                CalculatedPointCollection cp = link.CalculatedPoints;
+                CorridorCodeCollection cc = link.CorridorCodes;
+                CalculatedPoint cp1 = cp[0];
+                CalculatedPoint cp2 = cp[1];
                 string code1 = "";
                 string code2 = "";
                 if (0 < cc.Count) { code1 = cc[0]; }
                 if (1 < cc.Count) { code2 = cc[1]; }
                 if (lnkLst.Contains(code1))
                 {
-                    Ag2.Point3d soePt = OffAlgn(algnObj, elv, cp1);
+                    Point3d soePt = OffAlgn(algnObj, elv, cp1);
                     if (!SOELst.Contains(soePt))
                     {
                         SOELst.Add(soePt);
@@ -368,7 +356,7 @@ namespace VellaVo.C3DTools
                 }
                 if (lnkLst.Contains(code2))
                 {
-                    Ag2.Point3d soePt = OffAlgn(algnObj, elv, cp2);
+                    Point3d soePt = OffAlgn(algnObj, elv, cp2);
                     if (!SOELst.Contains(soePt))
                     {
                         SOELst.Add(soePt);
@@ -379,25 +367,25 @@ namespace VellaVo.C3DTools
             return SOECLst;
         }
                          
-        private List<PointWCode> FlSOE(List<string> flCLst, Adc.FeatureLineCollectionMap FlColMap, double sta, List<PointWCode> SOECLst,List<Ag2.Point3d> SOELst, Adc.Alignment algnObj)
+        private List<PointWCode> FlSOE(List<string> flCLst, FeatureLineCollectionMap FlColMap, double sta, List<PointWCode> SOECLst,List<Point3d> SOELst, Alignment algnObj)
         {
-            foreach (Adc.FeatureLineCollection flcol in FlColMap)
+            foreach (FeatureLineCollection flcol in FlColMap)
             {
-                foreach (Adc.CorridorFeatureLine flline in flcol)
+                foreach (CorridorFeatureLine flline in flcol)
                 {
                     string flCode = flline.CodeName;
                     if (flCLst.Contains(flCode)) 
                     {
-                        Adc.FeatureLinePointCollection flptCol = flline.FeatureLinePoints;
+                        FeatureLinePointCollection flptCol = flline.FeatureLinePoints;
                         int flptCnt = flptCol.Count;
                         
                         int flptNum = 0;
-                        Ag2.Point3d fltgtNts = new Ag2.Point3d();
+                        Point3d fltgtNts = new Point3d();
                         Boolean ckpstRcd = false;
                         
                         while (flptNum < flptCnt)
                         {
-                            Adc.FeatureLinePoint flpt = flptCol[flptNum];
+                            FeatureLinePoint flpt = flptCol[flptNum];
                             double curSt = flpt.Station;
                             
                             if (Math.Abs(curSt - sta) < .00001)
@@ -422,7 +410,7 @@ namespace VellaVo.C3DTools
                                 double roundY = Convert.ToDouble(off.ToString("F5"));
                                 double roundZ = Convert.ToDouble(fltgtNts.Z.ToString("F5"));
                                 
-                                Ag2.Point3d fltargNts = new Ag2.Point3d(roundX, roundY, roundZ);
+                                Point3d fltargNts = new Point3d(roundX, roundY, roundZ);
                                 PointWCode SOEptc = new PointWCode(roundX, roundY, roundZ, flCode);
 
                                 if (!SOELst.Contains(fltargNts))
@@ -442,8 +430,8 @@ namespace VellaVo.C3DTools
         [LispFunction("smSOEatSta")]
         public ResultBuffer smSOEatSta(ResultBuffer resBuf)
         {
-            var doc = Aco.Core.Application.DocumentManager.MdiActiveDocument;
-            AED.Editor ed11 = doc.Editor;
+            var doc = Application.DocumentManager.MdiActiveDocument;
+            Editor ed11 = doc.Editor;
             ResultBuffer retval = new ResultBuffer();
             //check for arguments
             if (resBuf == null)
@@ -545,13 +533,13 @@ namespace VellaVo.C3DTools
                 return null;
             }
           
-            var docspb = Aco.Core.Application.DocumentManager.MdiActiveDocument;
-            Ads acDbspb = docspb.Database;
+            var docspb = Application.DocumentManager.MdiActiveDocument;
+            Database acDbspb = docspb.Database;
 
             string handle = Convert.ToString(((Autodesk.AutoCAD.DatabaseServices.TypedValue)(resParr.GetValue(0))).Value);
             string baseName = Convert.ToString(((Autodesk.AutoCAD.DatabaseServices.TypedValue)(resParr.GetValue(1))).Value);
             double stationVal = Convert.ToDouble(((Autodesk.AutoCAD.DatabaseServices.TypedValue)(resParr.GetValue(2))).Value);
-            List<Ag2.Point3d> SOELst = new List<Ag2.Point3d>();
+            List<Point3d> SOELst = new List<Point3d>();
             List<PointWCode> SOECLst = new List<PointWCode>();
   
             try
@@ -562,34 +550,34 @@ namespace VellaVo.C3DTools
                     Autodesk.AutoCAD.DatabaseServices.Handle corridorHand = new Autodesk.AutoCAD.DatabaseServices.Handle(handleVal);
                     Autodesk.AutoCAD.DatabaseServices.ObjectId coridorId = acDbspb.GetObjectId(false, corridorHand, 0);
 
-                    Adc.Corridor cordrObj = (Adc.Corridor)tr.GetObject(coridorId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite);
-                    Adc.BaselineCollection baseCol = cordrObj.Baselines;
+                    Corridor cordrObj = (Corridor)tr.GetObject(coridorId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite);
+                    BaselineCollection baseCol = cordrObj.Baselines;
 
-                    foreach (Adc.Baseline baseObj in baseCol)
+                    foreach (Baseline baseObj in baseCol)
                     {
                         string baseNam = baseObj.Name;
 
                         if (baseName == baseNam)
                         {
-                            Ado alignId = baseObj.AlignmentId;
-                            Adc.Alignment alignObj = (Adc.Alignment)tr.GetObject(alignId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
+                            ObjectId alignId = baseObj.AlignmentId;
+                            Alignment alignObj = (Alignment)tr.GetObject(alignId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
                             string hndAlign = alignObj.Name;
                             
-                            Ado profId = baseObj.ProfileId;
-                            Adc.Profile profObj = (Adc.Profile)tr.GetObject(profId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
+                            ObjectId profId = baseObj.ProfileId;
+                            Profile profObj = (Profile)tr.GetObject(profId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
 
-                            Adc.BaselineRegionCollection baseRegCol = baseObj.BaselineRegions;
+                            BaselineRegionCollection baseRegCol = baseObj.BaselineRegions;
                             
-                            foreach (Adc.BaselineRegion baseReg in baseRegCol)
+                            foreach (BaselineRegion baseReg in baseRegCol)
                             {
                                 double strSta = baseReg.StartStation;
                                 double endSta = baseReg.EndStation;
                                 
                                 if (((strSta <= stationVal) && (stationVal <= endSta)))
                                 {
-                                    Adc.AppliedAssemblyCollection appAsmCol = baseReg.AppliedAssemblies;
-                                    Adc.AppliedAssembly appliedAssembly = appAsmCol.GetItemAt(stationVal);
-                                    Adc.CalculatedLinkCollection lnkCol = appliedAssembly.Links;
+                                    AppliedAssemblyCollection appAsmCol = baseReg.AppliedAssemblies;
+                                    AppliedAssembly appliedAssembly = appAsmCol.GetItemAt(stationVal);
+                                    CalculatedLinkCollection lnkCol = appliedAssembly.Links;
 
                                     double profElev = profObj.ElevationAt(stationVal);
                                     
@@ -600,19 +588,19 @@ namespace VellaVo.C3DTools
 
                                     if (0 < mainFlCodesUsed.Count)
                                     {
-                                        Adc.BaselineFeatureLines mnbld = baseObj.MainBaselineFeatureLines;
-                                        Adc.FeatureLineCollectionMap flColMap = mnbld.FeatureLineCollectionMap;
+                                        BaselineFeatureLines mnbld = baseObj.MainBaselineFeatureLines;
+                                        FeatureLineCollectionMap flColMap = mnbld.FeatureLineCollectionMap;
 
                                         SOECLst = FlSOE(mainFlCodesUsed, flColMap, stationVal, SOECLst, SOELst, alignObj);
 
-                                        Adc.BaselineFeatureLinesCollection ofColBld = baseObj.OffsetBaselineFeatureLinesCol;
+                                        BaselineFeatureLinesCollection ofColBld = baseObj.OffsetBaselineFeatureLinesCol;
                                     
                                         if (0 < ofColBld.Count)
                                         {
                                             List<double> tgtStaLst = ckOffSta(SOECLst, stationVal);
                                             foreach (double stat in tgtStaLst)
                                             {
-                                                foreach (Adc.BaselineFeatureLines ofBld in ofColBld)
+                                                foreach (BaselineFeatureLines ofBld in ofColBld)
                                                 {
                                                     flColMap = ofBld.FeatureLineCollectionMap;
                                                     SOECLst = FlSOE(mainFlCodesUsed, flColMap, stat, SOECLst, SOELst, alignObj);

@@ -442,11 +442,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    // CorridorFunctions names this type in an alias; nothing of it is called.
-    public class RXClass
-    {
-    }
-
     public class Xrecord : DBObject
     {
         public ResultBuffer Data { get; set; }
