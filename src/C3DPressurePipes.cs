@@ -209,9 +209,9 @@ namespace VellaVo.C3DTools
                 return null;
             }
 
-            TypedValue[] loopType = resBuf.AsArray();
+            TypedValue[] args = resBuf.AsArray();
 
-            if (!(loopType[0].TypeCode == (int)LispDataType.Text))
+            if (!(args[0].TypeCode == (int)LispDataType.Text))
             {
                 String smStrArg0 = System.Convert.ToString(((TypedValue)smArray.GetValue(0)).Value);
 
@@ -223,14 +223,14 @@ namespace VellaVo.C3DTools
             Document doc = Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
             //arguments
-            String smStrArg0_ = System.Convert.ToString(((TypedValue)smArray.GetValue(0)).Value);
+            String pipeHandle = System.Convert.ToString(((TypedValue)smArray.GetValue(0)).Value);
             try
             {
                 //get the working database
                 using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
                 {
                     //get the object id of the given entity
-                    long longHandle = Convert.ToInt64(smStrArg0_, 16);
+                    long longHandle = Convert.ToInt64(pipeHandle, 16);
                     Handle entityHandle = new Handle(longHandle);
                     ObjectId id = db.GetObjectId(false, entityHandle, 0);
 
@@ -267,13 +267,13 @@ namespace VellaVo.C3DTools
                     catch
                     { }
 
-                    ObjectId id2 = acEnt.EndFittingId;
+                    ObjectId endFitID = acEnt.EndFittingId;
                     string Efname = "";
                     string Efhandle = "";
                     // if error fitting does not exists
                     try
                     {
-                        PressureFitting acEndFit = tr.GetObject(id2, OpenMode.ForRead) as PressureFitting;
+                        PressureFitting acEndFit = tr.GetObject(endFitID, OpenMode.ForRead) as PressureFitting;
                         Efname = acEndFit.Name;
                         Efhandle = acEndFit.Handle.ToString();
                     }
@@ -281,17 +281,16 @@ namespace VellaVo.C3DTools
                     { }
 
                     //PPipeExplode
+                    double length2d = 0;
                     double length3d = 0;
-                    double length2d_ = 0;
                     double staAng = 0;
                     double endAng = 0;
 
                     double radius = 0;
 
                     Point3d cenPnt = new Point3d(0, 0, 0);
-                    Entity ent = acEnt;
 
-                    List<DBObject> dbObjects = PipeExplode(ent);
+                    List<DBObject> dbObjects = PipeExplode(acEnt);
 
                     foreach (DBObject dbo in dbObjects)
                     {
@@ -318,26 +317,24 @@ namespace VellaVo.C3DTools
                             cenPnt = arc.Center;
 
                             //its length
-                            length3d = arc.Length;
+                            length2d = arc.Length;
 
                             //length including the elevation difference
                             double elevDifference = startElev - endElev;
-                            length2d_ = Math.Sqrt((length3d * length3d) + (elevDifference * elevDifference));
+                            length3d = Math.Sqrt((length2d * length2d) + (elevDifference * elevDifference));
                         }
 
                             //for pruAlignment and straight
                         else if (dbo.GetType() == typeof(Polyline))
                         {
-                            Polyline pl = dbo as Polyline;
-
 
                             radius = 0;
                             staAng = C3DPressurePipes.smAngle(startPnt, endPnt);
                             Point2d sPnt = new Point2d(startPnt.X, startPnt.Y);
                             Point2d ePnt = new Point2d(endPnt.X, endPnt.Y);
 
-                            length3d = sPnt.GetDistanceTo(ePnt);
-                            length2d_ = startPnt.DistanceTo(endPnt);
+                            length2d = sPnt.GetDistanceTo(ePnt);
+                            length3d = startPnt.DistanceTo(endPnt);
                         }
 
 
@@ -365,8 +362,8 @@ namespace VellaVo.C3DTools
                     rb.Add(new TypedValue((int)LispDataType.Double, innerDia));
                     rb.Add(new TypedValue((int)LispDataType.Double, outerDia));
                     rb.Add(new TypedValue((int)LispDataType.Double, wallThickNess));
+                    rb.Add(new TypedValue((int)LispDataType.Double, length2d));
                     rb.Add(new TypedValue((int)LispDataType.Double, length3d));
-                    rb.Add(new TypedValue((int)LispDataType.Double, length2d_));
                     rb.Add(new TypedValue((int)LispDataType.Double, sLope));
 
                     rb.Add(new TypedValue((int)LispDataType.Point2d, new Point2d(startPnt.X, startPnt.Y)));
@@ -457,23 +454,23 @@ namespace VellaVo.C3DTools
                 return false;
             }
 
-            TypedValue[] loopType = resBuf.AsArray();
+            TypedValue[] args = resBuf.AsArray();
 
-            if (!(loopType[0].TypeCode == (int)LispDataType.Text))
+            if (!(args[0].TypeCode == (int)LispDataType.Text))
             {
                 String smStrArg0 = System.Convert.ToString(((TypedValue)smArray.GetValue(0)).Value);
 
                 ed.WriteMessage("\n; error: bad argument type: stringp " + smStrArg0 + " ");
                 return false;
             }
-            if (!(loopType[1].TypeCode == (int)LispDataType.Double))
+            if (!(args[1].TypeCode == (int)LispDataType.Double))
             {
                 String smStrArg0 = System.Convert.ToString(((TypedValue)smArray.GetValue(0)).Value);
 
                 ed.WriteMessage("\n; error: bad argument type: numberp \"" + smStrArg0 + "\" ");
                 return false;
             }
-            if (!(loopType[2].TypeCode == (int)LispDataType.Double))
+            if (!(args[2].TypeCode == (int)LispDataType.Double))
             {
                 String smStrArg0 = System.Convert.ToString(((TypedValue)smArray.GetValue(0)).Value);
 
@@ -486,16 +483,16 @@ namespace VellaVo.C3DTools
             Document doc = Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
             //arguments
-            String smStrArg0_ = System.Convert.ToString(((TypedValue)smArray.GetValue(0)).Value);
-            double sElev_ = (double)((TypedValue)smArray.GetValue(1)).Value;
-            double eElev_ = (double)((TypedValue)smArray.GetValue(2)).Value;
+            String pipeHandle = System.Convert.ToString(((TypedValue)smArray.GetValue(0)).Value);
+            double sElev = (double)((TypedValue)smArray.GetValue(1)).Value;
+            double eElev = (double)((TypedValue)smArray.GetValue(2)).Value;
             try
             {
                 //get the working database
                 using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
                 {
                     //get the object id of the given entity
-                    long longHandle = Convert.ToInt64(smStrArg0_, 16);
+                    long longHandle = Convert.ToInt64(pipeHandle, 16);
                     Handle entityHandle = new Handle(longHandle);
                     ObjectId id = db.GetObjectId(false, entityHandle, 0);
 
@@ -505,8 +502,8 @@ namespace VellaVo.C3DTools
                     Point3d sPnt = acEnt.StartPoint;
                     Point3d ePnt = acEnt.EndPoint;
 
-                    sPnt = new Point3d(sPnt.X, sPnt.Y, sElev_);
-                    ePnt = new Point3d(ePnt.X, ePnt.Y, eElev_);
+                    sPnt = new Point3d(sPnt.X, sPnt.Y, sElev);
+                    ePnt = new Point3d(ePnt.X, ePnt.Y, eElev);
 
                     acEnt.StartPoint = sPnt;
                     acEnt.EndPoint = ePnt;
@@ -558,23 +555,23 @@ namespace VellaVo.C3DTools
                 return null;
             }
 
-            TypedValue[] loopType = resBuf.AsArray();
+            TypedValue[] args = resBuf.AsArray();
 
-            if (!(loopType[0].TypeCode == (int)LispDataType.Text))
+            if (!(args[0].TypeCode == (int)LispDataType.Text))
             {
                 String smStrArg0 = System.Convert.ToString(((TypedValue)smArray.GetValue(0)).Value);
 
                 ed.WriteMessage("\n; error: bad argument type: stringp " + smStrArg0 + " ");
                 return null;
             }
-            if (!(loopType[1].TypeCode == (int)LispDataType.Double))
+            if (!(args[1].TypeCode == (int)LispDataType.Double))
             {
                 String smStrArg0 = System.Convert.ToString(((TypedValue)smArray.GetValue(0)).Value);
 
                 ed.WriteMessage("\n; error: bad argument type: numberp \"" + smStrArg0 + "\" ");
                 return null;
             }
-            if (!(loopType[2].TypeCode == (int)LispDataType.Double))
+            if (!(args[2].TypeCode == (int)LispDataType.Double))
             {
                 String smStrArg0 = System.Convert.ToString(((TypedValue)smArray.GetValue(0)).Value);
 
@@ -587,7 +584,7 @@ namespace VellaVo.C3DTools
             Document doc = Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
             //arguments
-            String smStrArg0_ = System.Convert.ToString(((TypedValue)smArray.GetValue(0)).Value);
+            String pipeHandle = System.Convert.ToString(((TypedValue)smArray.GetValue(0)).Value);
             double smRealArg1 = (double)((TypedValue)smArray.GetValue(1)).Value;
             double smRealArg2 = (double)((TypedValue)smArray.GetValue(2)).Value;
             Point3d pntAt = new Point3d(smRealArg1, smRealArg2, 0);
@@ -604,7 +601,7 @@ namespace VellaVo.C3DTools
                 using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
                 {
                     //get the object id of the given entity
-                    long longHandle = Convert.ToInt64(smStrArg0_, 16);
+                    long longHandle = Convert.ToInt64(pipeHandle, 16);
                     Handle entityHandle = new Handle(longHandle);
                     ObjectId id = db.GetObjectId(false, entityHandle, 0);
 
@@ -614,23 +611,20 @@ namespace VellaVo.C3DTools
                     //get the pipe parameters
                     double innerDia = acEnt.InnerDiameter;
                     double outerDia = acEnt.OuterDiameter;
-                    double elev_ = 0;
 
                     Point3d topPnt = acEnt.StartPoint;
-                    Point3d btPnt = acEnt.EndPoint;
 
                     //get the element near by the given pnt
-                    double startPntDistance = 0;
-                    double endPntDistance = 0;
+                    double startPntElev = 0;
+                    double endPntElev = 0;
                     double distAtPnt = 0;
 
                     double slope = acEnt.Slope;
 
                     Point3d closPnt = new Point3d();
                     //get the entities explodes
-                    Entity ent = acEnt;
 
-                    List<DBObject> dbObjects = PipeExplode(ent);
+                    List<DBObject> dbObjects = PipeExplode(acEnt);
 
                     foreach (DBObject dbo in dbObjects)
                     {
@@ -672,37 +666,36 @@ namespace VellaVo.C3DTools
                     if (topPnt.X.ToString("0.00000") == ((acEnt.StartPoint).X).ToString("0.00000")
                         && topPnt.Y.ToString("0.00000") == ((acEnt.StartPoint).Y).ToString("0.00000"))
                     {
-                        startPntDistance = acEnt.StartPoint.Z;
-                        endPntDistance = acEnt.EndPoint.Z;
+                        startPntElev = acEnt.StartPoint.Z;
+                        endPntElev = acEnt.EndPoint.Z;
                     }
                     else
                     {
-                        startPntDistance = acEnt.EndPoint.Z;
-                        endPntDistance = acEnt.StartPoint.Z;
+                        startPntElev = acEnt.EndPoint.Z;
+                        endPntElev = acEnt.StartPoint.Z;
                     }
 
 
-                    if (startPntDistance < endPntDistance)
+                    if (startPntElev < endPntElev)
                     {
                         slope = Math.Abs(slope);
 
                     }
-                    else if (endPntDistance < startPntDistance)
+                    else if (endPntElev < startPntElev)
                     {
                         slope = -(Math.Abs(slope));
                     }
 
-                    elev_ = startPntDistance + (slope * distAtPnt);
+                    elev = startPntElev + (slope * distAtPnt);
 
                     // exclude pipe casing to get the correct inside and outside top points
                     double gap = -(innerDia / 2);
-                    inTopElev = elev_ - gap;
-                    inBotElev = elev_ + gap;
-                    elev = elev_;
+                    inTopElev = elev - gap;
+                    inBotElev = elev + gap;
                     gap = (outerDia / 2);
 
-                    outElev = elev_ + gap;
-                    outBotElev = elev_ - gap;
+                    outElev = elev + gap;
+                    outBotElev = elev - gap;
 
                     //Add values to the result buffer
                     rb.Add(new TypedValue((int)LispDataType.ListBegin));
@@ -756,23 +749,23 @@ namespace VellaVo.C3DTools
                 return false;
             }
 
-            TypedValue[] loopType = resBuf.AsArray();
+            TypedValue[] args = resBuf.AsArray();
 
-            if (!(loopType[0].TypeCode == (int)LispDataType.Text))
+            if (!(args[0].TypeCode == (int)LispDataType.Text))
             {
                 String smStrArg0 = System.Convert.ToString(((TypedValue)smArray.GetValue(0)).Value);
 
                 ed.WriteMessage("\n; error: bad argument type: stringp " + smStrArg0 + " ");
                 return false;
             }
-            if (!(loopType[1].TypeCode == (int)LispDataType.Text))
+            if (!(args[1].TypeCode == (int)LispDataType.Text))
             {
                 String smStrArg0 = System.Convert.ToString(((TypedValue)smArray.GetValue(0)).Value);
 
                 ed.WriteMessage("\n; error: bad argument type: stringp " + smStrArg0 + " ");
                 return false;
             }
-            if (!(loopType[2].TypeCode == (int)LispDataType.Text))
+            if (!(args[2].TypeCode == (int)LispDataType.Text))
             {
                 String smStrArg0 = System.Convert.ToString(((TypedValue)smArray.GetValue(0)).Value);
 
@@ -785,9 +778,9 @@ namespace VellaVo.C3DTools
             Document doc = Application.DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
             //arguments
-            String smStrArg0_ = System.Convert.ToString(((TypedValue)smArray.GetValue(0)).Value);
-            String pipeName = (string)loopType[1].Value;
-            String pipeDesc = (string)loopType[2].Value;
+            String pipeHandle = System.Convert.ToString(((TypedValue)smArray.GetValue(0)).Value);
+            String pipeName = (string)args[1].Value;
+            String pipeDesc = (string)args[2].Value;
 
             try
             {
@@ -795,7 +788,7 @@ namespace VellaVo.C3DTools
                 using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
                 {
                     //get the object id of the given entity
-                    long longHandle = Convert.ToInt64(smStrArg0_, 16);
+                    long longHandle = Convert.ToInt64(pipeHandle, 16);
                     Handle entityHandle = new Handle(longHandle);
                     ObjectId id = db.GetObjectId(false, entityHandle, 0);
 
