@@ -14,7 +14,6 @@ using Autodesk.Civil.ApplicationServices;
 using Autodesk.Civil.DatabaseServices;
 
 using Application = Autodesk.AutoCAD.ApplicationServices.Application;
-using VellaVo.C3DTools;
 
 namespace VellaVo.C3DTools
 {
@@ -226,29 +225,29 @@ namespace VellaVo.C3DTools
             ObjectId algnId = C3DAlignment.GetAlignmentId(algnName);
 
             // Make sure to start a transaction to make any Database changes
-            using (Transaction tr1 =
+            using (Transaction tr =
                 HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
             {
                 try
                 {
-                    Alignment algn = (Alignment)tr1.GetObject(algnId, OpenMode.ForRead, false);
+                    Alignment algn = (Alignment)tr.GetObject(algnId, OpenMode.ForRead, false);
 
                     ObjectIdCollection pViewIdColl = algn.GetProfileViewIds();
                     if (0 < pViewIdColl.Count)
                     {
                         foreach (ObjectId id in pViewIdColl)
                         {
-                            ProfileView oView = (ProfileView)tr1.GetObject(id, OpenMode.ForRead, false);
+                            ProfileView oView = (ProfileView)tr.GetObject(id, OpenMode.ForRead, false);
                             if (oView.Name == viewName)
                             {
                                 ProfileViewSplitDataCollection spObjs = oView.SplitDataLines;
-                                int nDataLines = (int)spObjs.Count;
+                                int nDataLines = spObjs.Count;
                                 if (1 < nDataLines)
                                 {
                                     foreach (ProfileViewSplitData spObj in spObjs)
                                     {
-                                        double sta = (double)spObj.SplitStation;
-                                        double elv = (double)spObj.AdjustedDatum;
+                                        double sta = spObj.SplitStation;
+                                        double elv = spObj.AdjustedDatum;
 
                                         resPoints.Add(new TypedValue((int)LispDataType.ListBegin));
                                         resPoints.Add(new TypedValue((int)LispDataType.Double, sta));
@@ -269,7 +268,7 @@ namespace VellaVo.C3DTools
                 {
                     string message = ex.Message;
                 }
-                tr1.Commit();
+                tr.Commit();
             }
 
             if (resPoints == new ResultBuffer())
@@ -333,11 +332,7 @@ namespace VellaVo.C3DTools
                 return false;
             }
 
-            Document activeDoc;                     //Current active document
-            Database workingDb;                     //Current database
-
-            activeDoc = Application.DocumentManager.MdiActiveDocument;
-            workingDb = activeDoc.Database;
+            Database workingDb = document.Database;     //Current database
 
             string handStrID = System.Convert.ToString(((TypedValue)arr.GetValue(0)).Value);
             double sectionViewElvMin = System.Convert.ToDouble(((TypedValue)arr.GetValue(1)).Value);
@@ -353,8 +348,6 @@ namespace VellaVo.C3DTools
 
                     // Get the Civil 3D section view object
                     SectionView sView = (SectionView)tr.GetObject(objId, OpenMode.ForWrite);
-
-                    string strAdjust = "T";
                     if (sectionViewElvMin < sectionViewElvMax)
                     {
                         if (sView.IsElevationRangeAutomatic)
@@ -412,7 +405,7 @@ namespace VellaVo.C3DTools
             {
                 if (0 < sitelessAlgnIds.Count)
                 {
-                    sites.Add("*Siteless*");
+                    sites.Add(CivilApplicationManager.m_sSitelessName);
                 }
 
                 foreach (ObjectId siteId in siteIds)
