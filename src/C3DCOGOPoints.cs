@@ -78,8 +78,6 @@ namespace VellaVo.C3DTools
                         return false;
                     }
 
-                    Document acDoc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
-                    Database acCurDb = acDoc.Database;
                     double x = (double)((TypedValue)array.GetValue(1)).Value;
                     double y = (double)((TypedValue)array.GetValue(2)).Value;
                     Point3d ptPosn = new Point3d(x, y, 0);
@@ -161,9 +159,6 @@ namespace VellaVo.C3DTools
                         ed.WriteMessage("\n; error: bad argument type: fixnump \"" + s + "\" ");
                         return null;
                     }
-
-                    Document acDoc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
-                    Database acCurDb = acDoc.Database;
 
                     try
                     {

@@ -17,8 +17,8 @@ namespace VellaVo.C3DTools
             CivilDocument doc = CivilApplication.ActiveDocument;
             using (Transaction acTrans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
             {
-                SettingsDrawing casDraw = (SettingsDrawing)doc.Settings.DrawingSettings;
-                string PipeLayerName = casDraw.ObjectLayerSettings.GetObjectLayerSetting(SettingsObjectLayerType.Pipe).LayerName.ToString();
+                SettingsDrawing casDraw = doc.Settings.DrawingSettings;
+                string PipeLayerName = casDraw.ObjectLayerSettings.GetObjectLayerSetting(SettingsObjectLayerType.Pipe).LayerName;
                 ed.WriteMessage("\nDrawing Settings - Object Layers - Pipe Layer Name : " + PipeLayerName);
                 acTrans.Commit();
             }// end transaction command
@@ -31,7 +31,7 @@ namespace VellaVo.C3DTools
             string newLayerName = "G-PIPE-COOL";// call it G-PIPE-COOL
             using (Transaction acTrans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
             {
-                SettingsDrawing casDraw = (SettingsDrawing)doc.Settings.DrawingSettings;
+                SettingsDrawing casDraw = doc.Settings.DrawingSettings;
                 SettingsObjectLayers casLyr = casDraw.ObjectLayerSettings;
                 casLyr.GetObjectLayerSetting(SettingsObjectLayerType.Pipe).Locked = false;
                 casLyr.GetObjectLayerSetting(SettingsObjectLayerType.Pipe).Modifier = ObjectLayerModifierType.Suffix;
