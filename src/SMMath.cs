@@ -119,9 +119,8 @@ namespace VellaVo.C3DTools
 		/// </summary>
 		public static double LATR(double angle)
 		{
-			object i = Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("VIEWTWIST");
 			angle = NormR(angle);
-			double viewTwist = (double)i;
+			double viewTwist = (double)Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("VIEWTWIST");
 			//Fuzzing Angle Correction: 
 			double fuzz = DTR(10.0);
 

@@ -35,16 +35,16 @@ namespace VellaVo.C3DTools
         //set osmode
         public static int smOsmode(int newOSnap, bool Force)
         {
-            int sNewOSnap = (short)Application.GetSystemVariable("OSMODE");
+            int curOSnap = (short)Application.GetSystemVariable("OSMODE");
             bool qCn = true;
-            if (SMCOSanpCk != -1 && SMCOSanpCk != sNewOSnap)
+            if (SMCOSanpCk != -1 && SMCOSanpCk != curOSnap)
             {
-                SMCOSnap = sNewOSnap;
+                SMCOSnap = curOSnap;
                 qCn = false;
             }
             else if (SMCOSanpCk == -1 && SMCOSanpCk != SMCOSnap)
             {
-                SMCOSnap = sNewOSnap;
+                SMCOSnap = curOSnap;
                 qCn = false;
             }
             SMCOSanpCk = newOSnap;
@@ -55,8 +55,8 @@ namespace VellaVo.C3DTools
             }
             else
             {
-                Application.SetSystemVariable("OSMODE", sNewOSnap);
-                return sNewOSnap;
+                Application.SetSystemVariable("OSMODE", curOSnap);
+                return curOSnap;
             }
         }
 
@@ -109,7 +109,7 @@ namespace VellaVo.C3DTools
         }
         public static double GetTextStyleObliquingAngle(string styleName)
         {
-            double textStyleSize = -1.0;
+            double obliquingAngle = -1.0;
             ObjectId textStyleId = ObjectId.Null;
 
             Database db = HostApplicationServices.WorkingDatabase;
@@ -122,24 +122,24 @@ namespace VellaVo.C3DTools
                     TextStyleTableRecord textStyleTableRecord = (TextStyleTableRecord)tr.GetObject(textStyleId, OpenMode.ForRead);
                     if (!textStyleTableRecord.IsErased)
                     {
-                        textStyleSize = textStyleTableRecord.ObliquingAngle;
+                        obliquingAngle = textStyleTableRecord.ObliquingAngle;
                     }
                     else
                     {
-                        textStyleSize = -1;
+                        obliquingAngle = -1;
                     }
                 }
                 else
                 {
-                    textStyleSize = -1;
+                    obliquingAngle = -1;
                 }
                 tr.Commit();
             }
-            return textStyleSize;
+            return obliquingAngle;
         }
         public static double GetTextStyleWidthFactor(string styleName)
         {
-            double textStyleSize = -1.0;
+            double widthFactor = -1.0;
             ObjectId textStyleId = ObjectId.Null;
 
             Database db = HostApplicationServices.WorkingDatabase;
@@ -152,20 +152,20 @@ namespace VellaVo.C3DTools
                     TextStyleTableRecord textStyleTableRecord = (TextStyleTableRecord)tr.GetObject(textStyleId, OpenMode.ForRead);
                     if (!textStyleTableRecord.IsErased)
                     {
-                        textStyleSize = textStyleTableRecord.XScale;
+                        widthFactor = textStyleTableRecord.XScale;
                     }
                     else
                     {
-                        textStyleSize = -1;
+                        widthFactor = -1;
                     }
                 }
                 else
                 {
-                    textStyleSize = -1;
+                    widthFactor = -1;
                 }
                 tr.Commit();
             }
-            return textStyleSize;
+            return widthFactor;
         }
         //Get ColorId
         public static Color GetColorId(short color)
@@ -658,7 +658,7 @@ namespace VellaVo.C3DTools
         }
         public static object[] InSide(PromptNestedEntityResult enS)
         {
-            object[] one = new object[5];
+            object[] result = new object[5];
             if (enS.Status == PromptStatus.OK)
             {
                 using (Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
@@ -666,22 +666,22 @@ namespace VellaVo.C3DTools
                     try
                     {
                         string name = "";
-                        bool flag = true;
+                        bool nested = true;
                         Point3d pickPoint = enS.PickedPoint;
-                        Matrix3d tr1 = enS.Transform;
-                        ObjectId[] ons = enS.GetContainers();
+                        Matrix3d transform = enS.Transform;
+                        ObjectId[] containers = enS.GetContainers();
                         ObjectId entityId = enS.ObjectId;
                         DBObject xEnt = tr.GetObject(entityId, OpenMode.ForRead, true);
                         name = xEnt.GetType().Name;
                         
 
-                        if (ons.Length != 0)
+                        if (containers.Length != 0)
                         {
-                            flag = true;
+                            nested = true;
                         }
                         else
                         {
-                            flag = false;
+                            nested = false;
                         }
 
                         if (name == "Arc")
@@ -695,12 +695,12 @@ namespace VellaVo.C3DTools
                             Point3d sPt = SMPoints.Polar(center, sAd, radius);
                             Point3d ePt = SMPoints.Polar(center, eAd, radius);
 
-                            if (flag)
+                            if (nested)
                             {
                                 
-                                sPt = sPt.TransformBy(tr1);
-                                ePt = ePt.TransformBy(tr1);
-                                center = center.TransformBy(tr1);
+                                sPt = sPt.TransformBy(transform);
+                                ePt = ePt.TransformBy(transform);
+                                center = center.TransformBy(transform);
 
                                 double chkS = center.DistanceTo(sPt);
                                 double chkE = center.DistanceTo(ePt);
@@ -710,67 +710,67 @@ namespace VellaVo.C3DTools
                                     sAd = SMPoints.Angle(center, sPt);
                                     eAd = SMPoints.Angle(center, ePt);
 
-                                    one[0] = "ARC";
-                                    one[1] = sAd;
-                                    one[2] = eAd;
-                                    one[3] = chkS;
-                                    one[4] = center;
+                                    result[0] = "ARC";
+                                    result[1] = sAd;
+                                    result[2] = eAd;
+                                    result[3] = chkS;
+                                    result[4] = center;
 
                                 }
                                 else
                                 {
-                                    one[0] = "NOT";
+                                    result[0] = "NOT";
                                 }
                             }
                             else
                             {
-                                one[0] = "ARC";
-                                one[1] = sAd;
-                                one[2] = eAd;
-                                one[3] = radius;
-                                one[4] = center;
+                                result[0] = "ARC";
+                                result[1] = sAd;
+                                result[2] = eAd;
+                                result[3] = radius;
+                                result[4] = center;
                             }
                         }
                         else if (name == "Line")
                         {
                             Line line = xEnt as Line;
-                            one[0] = "LINE";
+                            result[0] = "LINE";
                             Point3d sPt = line.StartPoint;
                             Point3d ePt = line.EndPoint;
-                            if (flag)
+                            if (nested)
                             {
-                                sPt = sPt.TransformBy(tr1);
-                                ePt = ePt.TransformBy(tr1);
+                                sPt = sPt.TransformBy(transform);
+                                ePt = ePt.TransformBy(transform);
                             }
 
-                            one[1] = sPt;
-                            one[2] = ePt;
+                            result[1] = sPt;
+                            result[2] = ePt;
 
                         }
                         else if (name == "Circle")
                         {
                             Circle circle = xEnt as Circle;
-                            one[0] = "CIRCLE";
+                            result[0] = "CIRCLE";
                             Point3d center = circle.Center;
                             Point3d sPt = circle.StartPoint;
                             double radius = circle.Radius;
                             double ad;
-                            if (flag)
+                            if (nested)
                             {
-                                ObjectId ons1 = ons[0];
+                                ObjectId containerId = containers[0];
                                 
-                                BlockReference blockRef = tr.GetObject(ons1, OpenMode.ForRead, true) as BlockReference;
+                                BlockReference blockRef = tr.GetObject(containerId, OpenMode.ForRead, true) as BlockReference;
                                 Scale3d scl = blockRef.ScaleFactors;
                                 double sc1 = scl.X;
 
-                                center = center.TransformBy(tr1);
-                                sPt = sPt.TransformBy(tr1);
+                                center = center.TransformBy(transform);
+                                sPt = sPt.TransformBy(transform);
                                 radius = radius * sc1;
                             }
                             ad = SMPoints.Angle(center, sPt);
-                            one[1] = ad;
-                            one[3] = radius;
-                            one[4] = center;
+                            result[1] = ad;
+                            result[3] = radius;
+                            result[4] = center;
                         }
 
                         else if (name == "Polyline")
@@ -778,10 +778,10 @@ namespace VellaVo.C3DTools
                             Polyline pline = xEnt as Polyline;
                             double paramA = 0;
 
-                            if (flag)
+                            if (nested)
                             {
                                 Polyline pl2 = pline.Clone() as Polyline;
-                                pl2.TransformBy(tr1);
+                                pl2.TransformBy(transform);
                                 pickPoint = pl2.GetClosestPointTo(pickPoint, false);
                                 paramA = pl2.GetParameterAtPoint(pickPoint);
                                 pl2.Dispose();
@@ -797,7 +797,6 @@ namespace VellaVo.C3DTools
 
                             Point3d S1 = pline.GetPointAtParameter(SMMath.Fix(paramA, 0));
                             Point3d E1;
-                            E1 = default(Point3d);
                             if (paramA < endP)
                             {
                                 E1 = pline.GetPointAtParameter(SMMath.Fix(paramA, 0) + 1);
@@ -806,22 +805,22 @@ namespace VellaVo.C3DTools
                             {
                                 E1 = pline.GetPointAtParameter(starP);
                             }
-                            if (flag)
+                            if (nested)
                             {
-                                S1 = S1.TransformBy(tr1);
-                                E1 = E1.TransformBy(tr1);
+                                S1 = S1.TransformBy(transform);
+                                E1 = E1.TransformBy(transform);
                             }
 
                             double bg1 = pline.GetBulgeAt((int)SMMath.Fix(paramA, 0));
                             if (bg1 == 0)
                             {
-                                one[0] = "LINE";
-                                one[1] = S1;
-                                one[2] = E1;
+                                result[0] = "LINE";
+                                result[1] = S1;
+                                result[2] = E1;
                             }
                             else
                             {
-                                one[0] = "ARC";
+                                result[0] = "ARC";
                                 SMMath.Bulge2Arc b2A = SMMath.smBulge2Arc(S1, E1, bg1, false);
 
                                 double r1 = b2A.radius;
@@ -829,16 +828,16 @@ namespace VellaVo.C3DTools
 
                                 if (0 < bg1)
                                 {
-                                    one[1] = SMPoints.Angle(c1, S1);
-                                    one[2] = SMPoints.Angle(c1, E1);
+                                    result[1] = SMPoints.Angle(c1, S1);
+                                    result[2] = SMPoints.Angle(c1, E1);
                                 }
                                 else
                                 {
-                                    one[1] = SMPoints.Angle(c1, E1);
-                                    one[2] = SMPoints.Angle(c1, S1);
+                                    result[1] = SMPoints.Angle(c1, E1);
+                                    result[2] = SMPoints.Angle(c1, S1);
                                 }
-                                one[3] = r1;
-                                one[4] = c1;
+                                result[3] = r1;
+                                result[4] = c1;
                             }
                         }
 
@@ -847,15 +846,12 @@ namespace VellaVo.C3DTools
                             Vertex2d vtx2d = xEnt as Vertex2d;
                             Point3d sPt = vtx2d.Position;
                             Point3d ePt;
-                            ePt = default(Point3d);
                             double bg1 = vtx2d.Bulge;
                             Vertex2dType vtx2dtyp = vtx2d.VertexType;
 
                             if (vtx2dtyp == Vertex2dType.SimpleVertex)
                             {
                                 ObjectId owndObjId = xEnt.OwnerId;
-                                DBObject OwndObj = tr.GetObject(owndObjId, OpenMode.ForRead, true);
-                                string OwndObjStrName = OwndObj.GetType().Name;
 
                                 Polyline2d p2d = tr.GetObject(owndObjId, OpenMode.ForRead, true) as Polyline2d;
                                 double paramA = p2d.GetParameterAtPoint(sPt);
@@ -872,21 +868,21 @@ namespace VellaVo.C3DTools
                                     ePt = p2d.GetPointAtParameter(starP);
                                 }
 
-                                if (flag)
+                                if (nested)
                                 {
-                                    sPt = sPt.TransformBy(tr1);
-                                    ePt = ePt.TransformBy(tr1);
+                                    sPt = sPt.TransformBy(transform);
+                                    ePt = ePt.TransformBy(transform);
                                 }
 
                                 if (bg1 == 0)
                                 {
-                                    one[0] = "LINE";
-                                    one[1] = sPt;
-                                    one[2] = ePt;
+                                    result[0] = "LINE";
+                                    result[1] = sPt;
+                                    result[2] = ePt;
                                 }
                                 else
                                 {
-                                    one[0] = "ARC";
+                                    result[0] = "ARC";
                                     SMMath.Bulge2Arc b2A = SMMath.smBulge2Arc(sPt, ePt, bg1, false);
 
                                     double r1 = b2A.radius;
@@ -894,21 +890,21 @@ namespace VellaVo.C3DTools
 
                                     if (0 < bg1)
                                     {
-                                        one[1] = SMPoints.Angle(c1, sPt);
-                                        one[2] = SMPoints.Angle(c1, ePt);
+                                        result[1] = SMPoints.Angle(c1, sPt);
+                                        result[2] = SMPoints.Angle(c1, ePt);
                                     }
                                     else
                                     {
-                                        one[1] = SMPoints.Angle(c1, ePt);
-                                        one[2] = SMPoints.Angle(c1, sPt);
+                                        result[1] = SMPoints.Angle(c1, ePt);
+                                        result[2] = SMPoints.Angle(c1, sPt);
                                     }
-                                    one[3] = r1;
-                                    one[4] = c1;
+                                    result[3] = r1;
+                                    result[4] = c1;
                                 }
                             }
                             else
                             {
-                                one[0] = "NOT";
+                                result[0] = "NOT";
                             }
                         }
                         else if (name == "PolylineVertex3d")
@@ -916,14 +912,11 @@ namespace VellaVo.C3DTools
                             PolylineVertex3d pnt3d = xEnt as PolylineVertex3d;
                             Point3d sPt = pnt3d.Position;
                             Point3d ePt;
-                            ePt = default(Point3d);
                             Vertex3dType vtx3dtyp = pnt3d.VertexType;
 
                             if (vtx3dtyp == Vertex3dType.SimpleVertex)
                             {
                                 ObjectId owndObjId = xEnt.OwnerId;
-                                DBObject OwndObj = tr.GetObject(owndObjId, OpenMode.ForRead, true);
-                                string OwndObjStrName = OwndObj.GetType().Name;
 
                                 Polyline3d p3d = tr.GetObject(owndObjId, OpenMode.ForRead, true) as Polyline3d;
                                 double paramA = p3d.GetParameterAtPoint(sPt);
@@ -940,15 +933,15 @@ namespace VellaVo.C3DTools
                                     ePt = p3d.GetPointAtParameter(starP);
                                 }
 
-                                if (flag)
+                                if (nested)
                                 {
-                                    sPt = sPt.TransformBy(tr1);
-                                    ePt = ePt.TransformBy(tr1);
+                                    sPt = sPt.TransformBy(transform);
+                                    ePt = ePt.TransformBy(transform);
                                 }
 
-                                one[0] = "LINE";
-                                one[1] = sPt;
-                                one[2] = ePt;
+                                result[0] = "LINE";
+                                result[1] = sPt;
+                                result[2] = ePt;
                             }
                         }
                         else if (name == "Leader")
@@ -959,10 +952,10 @@ namespace VellaVo.C3DTools
                             {
                                 double paramA = 0;
 
-                                if (flag)
+                                if (nested)
                                 {
                                     Leader line2 = line.Clone() as Leader;
-                                    line2.TransformBy(tr1);
+                                    line2.TransformBy(transform);
                                     pickPoint = line2.GetClosestPointTo(pickPoint, false);
                                     paramA = line2.GetParameterAtPoint(pickPoint);
                                     line2.Dispose();
@@ -978,15 +971,15 @@ namespace VellaVo.C3DTools
                                 Point3d S1 = line.GetPointAtParameter(SMMath.Fix(paramA, 0));
                                 Point3d E1 = line.GetPointAtParameter(SMMath.Fix(paramA, 0) + 1);
 
-                                if (flag)
+                                if (nested)
                                 {
-                                    S1 = S1.TransformBy(tr1);
-                                    E1 = E1.TransformBy(tr1);
+                                    S1 = S1.TransformBy(transform);
+                                    E1 = E1.TransformBy(transform);
                                 }
 
-                                one[0] = "LINE";
-                                one[1] = S1;
-                                one[2] = E1;
+                                result[0] = "LINE";
+                                result[1] = S1;
+                                result[2] = E1;
                             }
                         }
                         else if (name == "Alignment" || name == "FeatureLine" || name == "ParcelSegment")
@@ -994,10 +987,10 @@ namespace VellaVo.C3DTools
                             Curve line = xEnt as Curve;
                             double paramA = 0;
 
-                            if (flag)
+                            if (nested)
                             {
                                 Curve line2 = line.Clone() as Curve;
-                                line2.TransformBy(tr1);
+                                line2.TransformBy(transform);
                                 pickPoint = line2.GetClosestPointTo(pickPoint, false);
                                 paramA = line2.GetParameterAtPoint(pickPoint);
                                 line2.Dispose();
@@ -1010,18 +1003,17 @@ namespace VellaVo.C3DTools
                             double parami = Convert.ToInt16(SMMath.Fix(paramA, 0));
                             Point3d S1 = line.GetPointAtParameter(parami);
                             Point3d P1 = line.GetPointAtParameter(parami + 0.5);
-                            Point3d E1;
-                            E1 = line.GetPointAtParameter(parami + 1);
+                            Point3d E1 = line.GetPointAtParameter(parami + 1);
 
                             S1 = SMPoints.XYZ2XY(S1);
                             P1 = SMPoints.XYZ2XY(P1);
                             E1 = SMPoints.XYZ2XY(E1);
 
-                            if (flag)
+                            if (nested)
                             {
-                                S1 = S1.TransformBy(tr1);
-                                P1 = P1.TransformBy(tr1);
-                                E1 = E1.TransformBy(tr1);
+                                S1 = S1.TransformBy(transform);
+                                P1 = P1.TransformBy(transform);
+                                E1 = E1.TransformBy(transform);
                             }
 
                             double A1 = SMPoints.Angle(S1, P1);
@@ -1029,33 +1021,33 @@ namespace VellaVo.C3DTools
 
                             if (SMMath.smEqual(A1, A2, 0.0001))
                             {
-                                one[0] = "LINE";
-                                one[1] = S1;
-                                one[2] = E1;
+                                result[0] = "LINE";
+                                result[1] = S1;
+                                result[2] = E1;
                             }
                             else
                             {
-                                one[0] = "ARC";
+                                result[0] = "ARC";
                                 SMMath.Arc3Pnts a3p = SMMath.smArc3Pnts(S1, P1, E1);
                                 S1 = a3p.stPnt;
                                 E1 = a3p.edPnt;
                                 Point3d c1 = a3p.radPnt;
                                 double r1 = S1.DistanceTo(c1);
 
-                                one[1] = SMPoints.Angle(c1, S1);
-                                one[2] = SMPoints.Angle(c1, E1);
-                                one[3] = r1;
-                                one[4] = c1;
+                                result[1] = SMPoints.Angle(c1, S1);
+                                result[2] = SMPoints.Angle(c1, E1);
+                                result[3] = r1;
+                                result[4] = c1;
                             }
                         }
                         else
                         {
-                            one[0] = "NOT";
+                            result[0] = "NOT";
                         }
                     }
                     catch
                     {
-                        one[0] = "NOT";
+                        result[0] = "NOT";
                     }
                     finally
                     {
@@ -1065,9 +1057,9 @@ namespace VellaVo.C3DTools
             }
             else
             {
-                one[0] = "NOT";
+                result[0] = "NOT";
             }
-            return one;
+            return result;
         }
 
         public static bool IsDateEq(string sFNm, string dFNm)
