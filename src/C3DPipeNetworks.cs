@@ -228,11 +228,11 @@ namespace VellaVo.C3DTools
                     string PartName = opPipe.PartSizeName;
                     string Material = opPipe.Material;
 
-                    double pInDia = opPipe.InnerHeight;
-                    double pOutDia = opPipe.InnerDiameterOrWidth;
+                    double innerHeight = opPipe.InnerHeight;
+                    double innerWidth = opPipe.InnerDiameterOrWidth;
 
-                    double pInDia1 = opPipe.OuterHeight;
-                    double pOutDia1 = opPipe.OuterDiameterOrWidth;
+                    double outerHeight = opPipe.OuterHeight;
+                    double outerWidth = opPipe.OuterDiameterOrWidth;
 
                     double pSInvert = -99999;
                     double pEInvert = -99999;
@@ -240,8 +240,8 @@ namespace VellaVo.C3DTools
                     double pEOffSet = -99999;
                     try
                     {
-                        pSInvert = opPipe.StartPoint.Z - pInDia / 2;
-                        pEInvert = opPipe.EndPoint.Z - pInDia / 2;
+                        pSInvert = opPipe.StartPoint.Z - innerHeight / 2;
+                        pEInvert = opPipe.EndPoint.Z - innerHeight / 2;
                     }
                     catch
                     {
@@ -322,19 +322,17 @@ namespace VellaVo.C3DTools
                         angle = opPipe.Bearing;
                     }
 
-                    Point3d spPnt3 = new Point3d();
-                    spPnt3 = opPipe.StartPoint;
+                    Point3d spPnt3 = opPipe.StartPoint;
 
-                    Point3d epPnt3 = new Point3d();
-                    epPnt3 = opPipe.EndPoint;
+                    Point3d epPnt3 = opPipe.EndPoint;
 
-                    double st = -( pOutDia / 2 );
-                    double ObjZHeig = spPnt3.Z + st;
-                    double ObjEZHeig = epPnt3.Z + st;
+                    double st = -( innerWidth / 2 );
+                    double sInBot = spPnt3.Z + st;
+                    double eInBot = epPnt3.Z + st;
 
-                    st = pOutDia1 / 2;
-                    double ObjZHeig1 = spPnt3.Z + st;
-                    double ObjEZHeig1 = epPnt3.Z + st;
+                    st = outerWidth / 2;
+                    double sOutTop = spPnt3.Z + st;
+                    double eOutTop = epPnt3.Z + st;
 
                     rBuf.Add( new TypedValue( (int)LispDataType.ListBegin ) );
                     rBuf.Add( new TypedValue( (int)LispDataType.Text, pname ) );
@@ -343,7 +341,7 @@ namespace VellaVo.C3DTools
                     rBuf.Add( new TypedValue( (int)LispDataType.Text, PartName ) );
                     rBuf.Add( new TypedValue( (int)LispDataType.Text, Material ) );
 
-                    rBuf.Add( new TypedValue( (int)LispDataType.Double, pOutDia ) );
+                    rBuf.Add( new TypedValue( (int)LispDataType.Double, innerWidth ) );
                     rBuf.Add( new TypedValue( (int)LispDataType.Double, pSInvert ) );
                     rBuf.Add( new TypedValue( (int)LispDataType.Double, pEInvert ) );
                     rBuf.Add( new TypedValue( (int)LispDataType.Double, pEOffSet ) );
@@ -360,13 +358,13 @@ namespace VellaVo.C3DTools
                     rBuf.Add( new TypedValue( (int)LispDataType.Point2d, new Point2d( epPnt3.X, epPnt3.Y ) ) );
                     rBuf.Add( new TypedValue( (int)LispDataType.Point2d, Cent2d ) );
 
-                    rBuf.Add( new TypedValue( (int)LispDataType.Double, ObjZHeig1 ) );
+                    rBuf.Add( new TypedValue( (int)LispDataType.Double, sOutTop ) );
                     rBuf.Add( new TypedValue( (int)LispDataType.Double, spPnt3.Z ) );
-                    rBuf.Add( new TypedValue( (int)LispDataType.Double, ObjZHeig ) );
+                    rBuf.Add( new TypedValue( (int)LispDataType.Double, sInBot ) );
 
-                    rBuf.Add( new TypedValue( (int)LispDataType.Double, ObjEZHeig1 ) );
+                    rBuf.Add( new TypedValue( (int)LispDataType.Double, eOutTop ) );
                     rBuf.Add( new TypedValue( (int)LispDataType.Double, epPnt3.Z ) );
-                    rBuf.Add( new TypedValue( (int)LispDataType.Double, ObjEZHeig ) );
+                    rBuf.Add( new TypedValue( (int)LispDataType.Double, eInBot ) );
 
                     rBuf.Add( new TypedValue( (int)LispDataType.Double, radius ) );
                     rBuf.Add( new TypedValue( (int)LispDataType.Double, angle ) );
@@ -393,12 +391,12 @@ namespace VellaVo.C3DTools
         public bool smPipeStructureUpdate( ResultBuffer resBuf )
         {
             Autodesk.AutoCAD.EditorInput.Editor ed = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
-            bool camStatus = false;
+            bool result = false;
             //--------------------------------//
             if ( resBuf == null )
             {
                 ed.WriteMessage( "\n; error: too few arguments " );
-                return camStatus;
+                return result;
             }
             //--------------------------------//
             Array resArray = resBuf.AsArray();
@@ -407,13 +405,13 @@ namespace VellaVo.C3DTools
             if ( numOfArgs < 1 )
             {
                 ed.WriteMessage( "\n; error: too few arguments " );
-                return camStatus;
+                return result;
             }
 
             if ( 1 < numOfArgs )
             {
                 ed.WriteMessage( "\n; error: too many arguments " );
-                return camStatus;
+                return result;
             }
 
             TypedValue[] tVal = resBuf.AsArray();
@@ -421,7 +419,7 @@ namespace VellaVo.C3DTools
             {
                 String fStrObj = Convert.ToString( ( (TypedValue)resArray.GetValue( 0 ) ).Value );
                 ed.WriteMessage( "\n; error: bad argument type: stringp " + fStrObj + " " );
-                return camStatus;
+                return result;
             }
 
             Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
@@ -459,7 +457,7 @@ namespace VellaVo.C3DTools
 						strcRise.ControlSumpBy = strcRiseType;
                     }
 
-                    camStatus = true;
+                    result = true;
 					trans.Commit();
 
                 }
@@ -469,7 +467,7 @@ namespace VellaVo.C3DTools
                 ed.WriteMessage( "\nException Message is  : " + ex.Message.ToString() );
             }
 
-            return camStatus;
+            return result;
         }
         //----------------------------------------------------------------//
         [LispFunction( "smGetPipeElevAt" )]
@@ -532,12 +530,12 @@ namespace VellaVo.C3DTools
 
             Point3d inPnt = new Point3d(X, Y, 0.0);
 
-            double spvert = 0;
-            double cntvert = 0;
+            double inBotElev = 0;
+            double elev = 0;
 
-            double sptop = 0;
-            double sbot = 0;
-            double cntop = 0;
+            double outTopElev = 0;
+            double inTopElev = 0;
+            double outBotElev = 0;
 
             try
             {
@@ -610,7 +608,6 @@ namespace VellaVo.C3DTools
                         double distInvert = arc.GetDistAtPoint( cntpnt );
                         double L2 = opPipe.Length2DCenterToCenter;
 
-                        double distInvertRev = L2 - distInvert;
                         if ( ( pstaPnt.X == stAPnt.X ) && ( pstaPnt.Y == stAPnt.Y ) )
                         {
                             double pntZ = pstaPnt.Z + ( slope * distInvert );
@@ -631,21 +628,21 @@ namespace VellaVo.C3DTools
 
                     zHeig = zHeig * Math.Cos( slo );
 
-                    spvert = zHeig + cntpnt.Z;
-                    sbot = -zHeig + cntpnt.Z;
-                    cntvert = cntpnt.Z;
+                    inBotElev = zHeig + cntpnt.Z;
+                    inTopElev = -zHeig + cntpnt.Z;
+                    elev = cntpnt.Z;
 
                     z = OutHei / 2;
                     z = z * Math.Cos( slo );
-                    sptop = cntpnt.Z + z;
-                    cntop = cntpnt.Z - z;
+                    outTopElev = cntpnt.Z + z;
+                    outBotElev = cntpnt.Z - z;
 
                     rBuf.Add( new TypedValue( (int)LispDataType.ListBegin) );
-                    rBuf.Add( new TypedValue( (int)LispDataType.Double, sptop ) );
-                    rBuf.Add( new TypedValue( (int)LispDataType.Double, sbot ) );
-                    rBuf.Add( new TypedValue( (int)LispDataType.Double, cntvert ) );
-                    rBuf.Add( new TypedValue( (int)LispDataType.Double, spvert ) );
-                    rBuf.Add( new TypedValue( (int)LispDataType.Double, cntop ) );
+                    rBuf.Add( new TypedValue( (int)LispDataType.Double, outTopElev ) );
+                    rBuf.Add( new TypedValue( (int)LispDataType.Double, inTopElev ) );
+                    rBuf.Add( new TypedValue( (int)LispDataType.Double, elev ) );
+                    rBuf.Add( new TypedValue( (int)LispDataType.Double, inBotElev ) );
+                    rBuf.Add( new TypedValue( (int)LispDataType.Double, outBotElev ) );
 
                     rBuf.Add( new TypedValue( (int)LispDataType.ListEnd ) );
 
@@ -766,7 +763,7 @@ namespace VellaVo.C3DTools
                     ProfileViewPart pfPipe = dbO as ProfileViewPart;
                     if ( pfPipe != null )
                     {
-                        Part opPipeModel = (Part)trans.GetObject( pfPipe.ModelPartId, OpenMode.ForRead, false ) as Part;
+                        Part opPipeModel = (Part)trans.GetObject( pfPipe.ModelPartId, OpenMode.ForRead, false );
                         ObjectIdCollection pvIds = opPipeModel.GetProfileViewsDisplayingMe();
 
                         foreach ( ObjectId opIdPV in pvIds )
@@ -775,7 +772,7 @@ namespace VellaVo.C3DTools
                             double cVwX = ( ( extnts.MaxPoint.X - extnts.MinPoint.X ) / 2 ) + extnts.MinPoint.X;
                             double cVwY = ( ( extnts.MaxPoint.Y - extnts.MinPoint.Y ) / 2 ) + extnts.MinPoint.Y;
 
-                            ProfileView pv = (ProfileView)trans.GetObject( opIdPV, OpenMode.ForRead, false ) as ProfileView;
+                            ProfileView pv = (ProfileView)trans.GetObject( opIdPV, OpenMode.ForRead, false );
                             double StarSta = 0;
                             double StarElev = 0;
                             pv.FindStationAndElevationAtXY( inPnt.X, inPnt.Y, ref StarSta, ref StarElev );
@@ -916,12 +913,12 @@ namespace VellaVo.C3DTools
                     ProfileViewPart pfPipe = dbO as ProfileViewPart;
                     if ( pfPipe != null )
                     {
-                        Part opPipeModel = (Part)trans.GetObject( pfPipe.ModelPartId, OpenMode.ForRead, false ) as Part;
+                        Part opPipeModel = (Part)trans.GetObject( pfPipe.ModelPartId, OpenMode.ForRead, false );
                         ObjectIdCollection pvIds = opPipeModel.GetProfileViewsDisplayingMe();
 
                         foreach ( ObjectId opIdPV in pvIds )
                         {
-                            ProfileView pv = (ProfileView)trans.GetObject( opIdPV, OpenMode.ForRead, false ) as ProfileView;
+                            ProfileView pv = (ProfileView)trans.GetObject( opIdPV, OpenMode.ForRead, false );
                             double StarSta = 0;
                             double StarElev = 0;
                             pv.FindStationAndElevationAtXY( inPnt.X, inPnt.Y, ref StarSta, ref StarElev );
@@ -955,7 +952,7 @@ namespace VellaVo.C3DTools
         public bool smSetPipeElev( ResultBuffer resBuf )
         {
             Autodesk.AutoCAD.EditorInput.Editor ed = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
-            bool camStatus = false;
+            bool result = false;
             //--------------------------------//
             if ( resBuf == null )
             {
@@ -1028,7 +1025,7 @@ namespace VellaVo.C3DTools
                     opPipe.StartPoint = pstaPnt;
                     opPipe.EndPoint = peEntPnt;
 
-                    camStatus = true;
+                    result = true;
 
                     trans.Commit();
                 }
@@ -1037,7 +1034,7 @@ namespace VellaVo.C3DTools
             {
                 ed.WriteMessage( "\nException Message is  : " + ex.Message.ToString() );
             }
-            return camStatus;
+            return result;
         }
         //----------------------------------------------------------------//
         [LispFunction( "smSetPipePoint" )]
@@ -1045,7 +1042,7 @@ namespace VellaVo.C3DTools
         {
             Autodesk.AutoCAD.EditorInput.Editor ed =
                 Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
-            bool camStatus = false;
+            bool result = false;
             //--------------------------------//
             if ( resBuf == null )
             {
@@ -1160,7 +1157,7 @@ namespace VellaVo.C3DTools
                     opPipe.StartPoint = spoint;
                     opPipe.EndPoint = epoint;
 
-                    camStatus = true;
+                    result = true;
 
                     trans.Commit();
                 }
@@ -1169,7 +1166,7 @@ namespace VellaVo.C3DTools
             {
                 ed.WriteMessage( "\nException Message is  : " + ex.Message.ToString() );
             }
-            return camStatus;
+            return result;
         }
         //----------------------------------------------------------------//
         [LispFunction( "smGetStructureData" )]
@@ -1310,8 +1307,8 @@ namespace VellaVo.C3DTools
                     }
                     Point2d loc = new Point2d(  opStruc.Location.X, opStruc.Location.Y );
 
-                    int num = (int)opStruc.ConnectedPipesCount;
-                    List<String> handels = new List<string>();
+                    int num = opStruc.ConnectedPipesCount;
+                    List<String> handles = new List<string>();
                     List<string> efName = new List<string>();
                     List<double> invert = new List<double>();
                     List<double> wt = new List<double>();
@@ -1319,7 +1316,7 @@ namespace VellaVo.C3DTools
 
                     for ( int i = 0; i < num; i++ )
                     {
-                        ObjectId pipOpId = opStruc.get_ConnectedPipe( (int)i );
+                        ObjectId pipOpId = opStruc.get_ConnectedPipe( i );
                         Pipe pip = (Pipe)trans.GetObject( pipOpId, OpenMode.ForRead );
                         Handle handl = pip.Handle;
                         string handStr = handl.ToString();
@@ -1331,9 +1328,9 @@ namespace VellaVo.C3DTools
                         Point2d spPnt3 = new Point2d( sPnt3.X, sPnt3.Y );
                         Point2d epPnt3 = new Point2d( ePnt3.X, ePnt3.Y );
 
-                        double inVert = opStruc.get_PipeInvertDepth( (int)i );
+                        double inVert = opStruc.get_PipeInvertDepth( i );
                         double endElev = rimElev - inVert;
-                        handels.Add( handStr );
+                        handles.Add( handStr );
                         efName.Add( efname );
                         invert.Add( endElev );
                         wt.Add( thick );
@@ -1368,7 +1365,7 @@ namespace VellaVo.C3DTools
                     {
                         rBuf.Add( new TypedValue( (int)LispDataType.ListBegin ) );
                         rBuf.Add( new TypedValue( (int)LispDataType.Text, efName[i] ) );
-                        rBuf.Add( new TypedValue( (int)LispDataType.Text, handels[i] ) );
+                        rBuf.Add( new TypedValue( (int)LispDataType.Text, handles[i] ) );
                         rBuf.Add( new TypedValue( (int)LispDataType.Double, invert[i] ) );
                         rBuf.Add( new TypedValue( (int)LispDataType.Double, wt[i] ) );
                         rBuf.Add( new TypedValue( (int)LispDataType.Point2d, ptLoc[i] ) );
@@ -1522,14 +1519,14 @@ namespace VellaVo.C3DTools
                     PointGroupCollection pGroups = cDoc.PointGroups;
                     ObjectIdCollection persentPointG = pGroups.DrawOrder;
                     ObjectIdCollection newOpIdCol = new ObjectIdCollection();
-                    foreach ( String nn in groupNamList )
+                    foreach ( String groupName in groupNamList )
                     {
-                        if ( pGroups.Contains( nn ) )
+                        if ( pGroups.Contains( groupName ) )
                         {
                             foreach ( ObjectId opId in persentPointG )
                             {
                                 PointGroup pGr = (PointGroup)trans.GetObject( opId, OpenMode.ForRead );
-                                if ( nn == pGr.Name )
+                                if ( groupName == pGr.Name )
                                 {
                                     newOpIdCol.Add( opId );
                                 }
@@ -1537,7 +1534,7 @@ namespace VellaVo.C3DTools
                         }
                         else
                         {
-                            ed.WriteMessage( "\nPoint Group <"+ nn +"> not found. ");
+                            ed.WriteMessage( "\nPoint Group <"+ groupName +"> not found. ");
                         }
                     }
 
@@ -1590,7 +1587,7 @@ namespace VellaVo.C3DTools
                     foreach ( ObjectId opId in persentPointG )
                     {
                         PointGroup pGr = (PointGroup)trans.GetObject( opId, OpenMode.ForRead );
-                        String namg = pGr.Name.ToString();
+                        String namg = pGr.Name;
                         persentPointGName.Add( namg );
                     }
 
