@@ -73,7 +73,7 @@ namespace VellaVo.C3DTools
 
         public C3DAlignment()
         {
-            AlgnLstName(SMTools.GetDwg("SiteName", "*Siteless*"));
+            AlgnLstName(SMTools.GetDwg("SiteName", CivilApplicationManager.m_sSitelessName));
 
         }
 
@@ -83,7 +83,7 @@ namespace VellaVo.C3DTools
 
             if (!C3DSite.Exists(siteName))
             {
-                siteName = "*Siteless*";
+                siteName = CivilApplicationManager.m_sSitelessName;
             }
             else if (!siteList.Contains(siteName))
             {
@@ -143,7 +143,7 @@ namespace VellaVo.C3DTools
             ObjectIdCollection algnIds = civilDoc.GetAlignmentIds();
             using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
             {
-                if (siteName.Equals("*Siteless*"))
+                if (siteName.Equals(CivilApplicationManager.m_sSitelessName))
                 {
                     foreach (ObjectId slAlgnId in slAlgnIds)
                     {
@@ -181,7 +181,6 @@ namespace VellaVo.C3DTools
         public static string SMGetAlgnSite(string algnName)
         {
             // Returns the site name of an alignment in C3D.
-            List<string> algnLst = new List<string>();                              // Create a list instance to alignment
 
             CivilDocument civilDoc = CivilApplication.ActiveDocument;
             ObjectIdCollection algnIds = civilDoc.GetAlignmentIds();
@@ -200,7 +199,7 @@ namespace VellaVo.C3DTools
                             string sName = alnm.SiteName;
                             if (sName == "")
                             {
-                                siteName = "*Siteless*";
+                                siteName = CivilApplicationManager.m_sSitelessName;
                             }
                             else
                             {
@@ -259,7 +258,7 @@ namespace VellaVo.C3DTools
             {
                 using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
                 {
-                    if (siteName.Equals("*Siteless*"))
+                    if (siteName.Equals(CivilApplicationManager.m_sSitelessName))
                     {
                         foreach (ObjectId plnId in slAlgnIds)
                         {
@@ -307,7 +306,6 @@ namespace VellaVo.C3DTools
 
             CivilDocument civilDoc = CivilApplication.ActiveDocument;
             ObjectIdCollection algnIds = civilDoc.GetAlignmentIds();
-            ObjectIdCollection slAlgnIds = civilDoc.GetSitelessAlignmentIds();
 
             if (ExistAlignment(algnName))
             {
@@ -338,7 +336,6 @@ namespace VellaVo.C3DTools
 
         public static double GetAlignmentStartStation(string algnName, string siteName, bool stationEqu)
         {
-            ObjectId alignmentId = ObjectId.Null;
 
             CivilDocument civilDoc = CivilApplication.ActiveDocument;
             ObjectIdCollection algnIds = civilDoc.GetAlignmentIds();
@@ -374,7 +371,6 @@ namespace VellaVo.C3DTools
 
         public static double GetAlignmentEndStation(string algnName, string siteName, bool stationEqu)
         {
-            ObjectId alignmentId = ObjectId.Null;
 
             CivilDocument civilDoc = CivilApplication.ActiveDocument;
             ObjectIdCollection algnIds = civilDoc.GetAlignmentIds();
@@ -423,9 +419,6 @@ namespace VellaVo.C3DTools
             rtnVal[3] = stationEqu;
 
             bool OK = true;
-
-            CivilDocument civilDoc = CivilApplication.ActiveDocument;
-            ObjectIdCollection algnIds = civilDoc.GetAlignmentIds();
 
             if (ExistAlignment(algnName, siteName))
             {
@@ -489,16 +482,12 @@ namespace VellaVo.C3DTools
 
             CivilDocument civilDoc = CivilApplication.ActiveDocument;
 
-            SettingsAlignment settingsAlignment = civilDoc.Settings.GetSettings<SettingsAlignment>() as SettingsAlignment;
+            SettingsAlignment settingsAlignment = civilDoc.Settings.GetSettings<SettingsAlignment>();
             var settingsStation = settingsAlignment.Station;
 
-            PropertyEnum<StationFormatType> stationFormat = settingsStation.Format;
-            PropertyInt stationPrecision = settingsStation.Precision;
-
-            StationFormatType orgStationType;
-            orgStationType = settingsStation.Format.Value;
+            StationFormatType orgStationType = settingsStation.Format.Value;
             bool lockFormat = settingsStation.Format.Locked;
-            int xxx = settingsStation.Precision.Value;
+            int orgPrecision = settingsStation.Precision.Value;
 
             bool lockPrecision = settingsStation.Precision.Locked;
 
@@ -513,15 +502,15 @@ namespace VellaVo.C3DTools
                 try
                 {
                     Alignment alnm = trans.GetObject(objId, OpenMode.ForRead) as Alignment;
-                    string stastaString = alnm.GetStationStringWithEquations(station);
-                    station2 = Convert.ToDouble(stastaString);
+                    string stationString = alnm.GetStationStringWithEquations(station);
+                    station2 = Convert.ToDouble(stationString);
                 }
                 catch{}
                 trans.Commit();
             }
             settingsStation.Format.Value = orgStationType;
             settingsStation.Format.Locked = lockFormat;
-            settingsStation.Precision.Value = xxx;
+            settingsStation.Precision.Value = orgPrecision;
             settingsStation.Precision.Locked = lockPrecision;
 
             return station2;
@@ -532,16 +521,12 @@ namespace VellaVo.C3DTools
 
             CivilDocument civilDoc = CivilApplication.ActiveDocument;
 
-            SettingsAlignment settingsAlignment = civilDoc.Settings.GetSettings<SettingsAlignment>() as SettingsAlignment;
+            SettingsAlignment settingsAlignment = civilDoc.Settings.GetSettings<SettingsAlignment>();
             var settingsStation = settingsAlignment.Station;
 
-            PropertyEnum<StationFormatType> stationFormat = settingsStation.Format;
-            PropertyInt stationPrecision = settingsStation.Precision;
-
-            StationFormatType orgStationType;
-            orgStationType = settingsStation.Format.Value;
+            StationFormatType orgStationType = settingsStation.Format.Value;
             bool lockFormat = settingsStation.Format.Locked;
-            int xxx = settingsStation.Precision.Value;
+            int orgPrecision = settingsStation.Precision.Value;
 
             bool lockPrecision = settingsStation.Precision.Locked;
 
@@ -551,12 +536,12 @@ namespace VellaVo.C3DTools
             settingsStation.Precision.Value = 8;
 
             double station2 = station;
-            string stastaString = algn.GetStationStringWithEquations(station);
-            station2 = Convert.ToDouble(stastaString);
+            string stationString = algn.GetStationStringWithEquations(station);
+            station2 = Convert.ToDouble(stationString);
 
             settingsStation.Format.Value = orgStationType;
             settingsStation.Format.Locked = lockFormat;
-            settingsStation.Precision.Value = xxx;
+            settingsStation.Precision.Value = orgPrecision;
             settingsStation.Precision.Locked = lockPrecision;
 
             return station2;
@@ -567,9 +552,6 @@ namespace VellaVo.C3DTools
         {
             // Get Station, Station with Equation, Radius and Type of Alignment entities
 
-            CivilDocument civilDoc = CivilApplication.ActiveDocument;
-            ObjectIdCollection algnIds = civilDoc.GetAlignmentIds();
-
             algnStaLst = new List<SMAlgnStaData>();
             algnStaEquLst = new List<SMAlgnStaEquData>();
             startEndSta = new List<double>();
@@ -579,9 +561,6 @@ namespace VellaVo.C3DTools
             if (ExistAlignment(algnName, siteName))
             {
                 ObjectId algnId = GetAlignmentId(algnName, siteName);
-
-                ObjectId obId = ObjectId.Null;
-                bool rtnVal = true;
 
                 using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
                 {
@@ -608,7 +587,6 @@ namespace VellaVo.C3DTools
                             {
                                 AlignmentLine algline = (AlignmentLine)align;
                                 sta.station = algline.StartStation;
-                                staSta = algline.EndStation;
                                 staEqu = SMGetStationEquation(algnId, sta.station);
                                 sta.stationEquation = staEqu;
                                 sta.radius = 0.0;
@@ -622,7 +600,6 @@ namespace VellaVo.C3DTools
                                 AlignmentArc algarc = (AlignmentArc)align;
 
                                 sta.station = algarc.StartStation;
-                                staSta = algarc.EndStation;
                                 staEqu = SMGetStationEquation(algnId, sta.station);
                                 sta.stationEquation = staEqu;
                                 sta.radius = algarc.Radius;
@@ -643,7 +620,6 @@ namespace VellaVo.C3DTools
                             {
                                 AlignmentSpiral algspi = (AlignmentSpiral)align;
                                 sta.station = algspi.StartStation;
-                                staSta = algspi.EndStation;
                                 staEqu = SMGetStationEquation(algnId, sta.station);
                                 sta.stationEquation = staEqu;
                                 sta.radius = 0.0;
@@ -692,9 +668,6 @@ namespace VellaVo.C3DTools
         {
 
 
-            CivilDocument civilDoc = CivilApplication.ActiveDocument;
-            ObjectIdCollection algnIds = civilDoc.GetAlignmentIds();
-
             easting = -9999;
             northing = -9999;
 
@@ -703,9 +676,6 @@ namespace VellaVo.C3DTools
             if (ExistAlignment(algnName, siteName))
             {
                 ObjectId algnId = GetAlignmentId(algnName, siteName);
-
-                ObjectId obId = ObjectId.Null;
-                bool rtnVal = true;
 
                 using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
                 {
@@ -760,7 +730,7 @@ namespace VellaVo.C3DTools
                         ObjectIdCollection profIds = alnm.GetProfileIds();
                         if (0 < profIds.Count)
                         {
-                            profLst.Add("*Siteless*");
+                            profLst.Add(CivilApplicationManager.m_sSitelessName);
                             break;
                         }
                     }
@@ -804,7 +774,7 @@ namespace VellaVo.C3DTools
 
             using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
             {
-                if (siteName.Equals("*Siteless*"))
+                if (siteName.Equals(CivilApplicationManager.m_sSitelessName))
                 {
                     foreach (ObjectId algnId in slAlgnIds)
                     {
@@ -1025,7 +995,7 @@ namespace VellaVo.C3DTools
             {
                 using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
                 {
-                    if (siteName.Equals("*Siteless*"))
+                    if (siteName.Equals(CivilApplicationManager.m_sSitelessName))
                     {
                         foreach (ObjectId algnId in slAlgnIds)
                         {
@@ -1095,7 +1065,6 @@ namespace VellaVo.C3DTools
 
             CivilDocument civilDoc = CivilApplication.ActiveDocument;
 
-            ObjectIdCollection slAlgnIds = civilDoc.GetSitelessAlignmentIds();
             ObjectIdCollection algnIds = civilDoc.GetAlignmentIds();
 
             if (ExistProfile(profName, algnName))
@@ -1265,7 +1234,6 @@ namespace VellaVo.C3DTools
                             ObjectId prfId = GetProfileId(prfName, algnName, siteName);
                             Alignment alignment = trans.GetObject(algnId, OpenMode.ForWrite) as Alignment;
                             Profile profile = trans.GetObject(prfId, OpenMode.ForWrite) as Profile;
-                            ProfileType profType = profile.ProfileType;
 
                             if (profile.Offset != offset)
                             {
@@ -1298,7 +1266,6 @@ namespace VellaVo.C3DTools
                                 civilDoc, algnName, surfName, layer, prfStyle, labelSet, offset, staStart, staEnd);
 
                             Profile profile = trans.GetObject(profileID, OpenMode.ForWrite) as Profile;
-                            ProfileType profType = profile.ProfileType;
                         }
                         catch
                         {
@@ -1314,7 +1281,6 @@ namespace VellaVo.C3DTools
         public static void SMPrfAddPVI(string algnName, string siteName, string prfName, string prfStyle, string layer, string labelSet,
         List<Civil3DData.StaElv> staElvLst)
         {
-            CivilDocument civilDoc = CivilApplicationManager.ActiveCivilDocument;
 
 
             // obtain a reference to the active AutoCAD document
@@ -1346,7 +1312,6 @@ namespace VellaVo.C3DTools
 
                         algnId = GetAlignmentId(algnName, siteName);
                         prfId = GetProfileId(prfName, algnName, siteName, false, layer, prfStyle, labelSet);
-                        bool bln = true;
 
 
                         using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
@@ -1482,7 +1447,7 @@ namespace VellaVo.C3DTools
             {
                 using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
                 {
-                    if (siteName.Equals("*Siteless*"))
+                    if (siteName.Equals(CivilApplicationManager.m_sSitelessName))
                     {
                         foreach (ObjectId algnId in slAlgnIds)
                         {
@@ -1555,7 +1520,7 @@ namespace VellaVo.C3DTools
             {
                 using (Transaction trans = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction())
                 {
-                    if (siteName.Equals("*Siteless*"))
+                    if (siteName.Equals(CivilApplicationManager.m_sSitelessName))
                     {
                         foreach (ObjectId algnId in slAlgnIds)
                         {
@@ -1624,7 +1589,6 @@ namespace VellaVo.C3DTools
             // Creates a sample line in the named sample line group of a specified alignment.
             CivilDocument civilDoc = CivilApplication.ActiveDocument;
 
-            ObjectIdCollection slAlgnIds = civilDoc.GetSitelessAlignmentIds();
             ObjectIdCollection algnIds = civilDoc.GetAlignmentIds();
             ObjectId sampleId = ObjectId.Null;
 
