@@ -77,7 +77,6 @@ namespace VellaVo.C3DTools
         public static List<string> GetProfileViewLst(string algnName)
         {
             List<string> names = new List<string>();
-            CivilDocument civDoc = CivilApplication.ActiveDocument;
 
             // Check for Alignment
             if (!C3DAlignment.ExistAlignment(algnName))
@@ -218,7 +217,6 @@ namespace VellaVo.C3DTools
             string algnName = System.Convert.ToString(((TypedValue)arr.GetValue(0)).Value);
             string viewName = System.Convert.ToString(((TypedValue)arr.GetValue(1)).Value);
 
-            ObjectId pViewId = ObjectId.Null;
             // Check for Alignment
             if (!C3DAlignment.ExistAlignment(algnName))
                 return null;

@@ -231,7 +231,6 @@ namespace VellaVo.C3DTools
                     double innerHeight = opPipe.InnerHeight;
                     double innerWidth = opPipe.InnerDiameterOrWidth;
 
-                    double outerHeight = opPipe.OuterHeight;
                     double outerWidth = opPipe.OuterDiameterOrWidth;
 
                     double pSInvert = -99999;

@@ -43,32 +43,31 @@ namespace VellaVo.C3DTools
         public ResultBuffer smGetCorridorBaselineList(ResultBuffer resBuf)
         {
             var doc = Application.DocumentManager.MdiActiveDocument;
-            Editor ed11 = doc.Editor;
+            Editor ed = doc.Editor;
             
             ResultBuffer retval = new ResultBuffer();
 
             //check for arguments
             if (resBuf == null) 
             { 
-                ed11.WriteMessage("\n; error: too few arguments "); 
+                ed.WriteMessage("\n; error: too few arguments "); 
                 return null; 
             }
             Array resParr = resBuf.AsArray();
             if (resParr.Length > 1) 
             {
-                ed11.WriteMessage("\n; error: too many arguments "); 
+                ed.WriteMessage("\n; error: too many arguments "); 
                 return null; 
             }
             TypedValue[] resArr = resBuf.AsArray();
             if (resArr[0].TypeCode != (int)LispDataType.Text) 
             { 
                 string type = Convert.ToString(((Autodesk.AutoCAD.DatabaseServices.TypedValue)(resParr.GetValue(0))).Value); 
-                ed11.WriteMessage("\n; error: bad argument type: stringp " + type + " "); 
+                ed.WriteMessage("\n; error: bad argument type: stringp " + type + " "); 
                 return null; 
             }
 
-            var docspb = Application.DocumentManager.MdiActiveDocument;
-            Database acDbspb = docspb.Database;
+            Database acDb = doc.Database;
             
             string handle = Convert.ToString(((Autodesk.AutoCAD.DatabaseServices.TypedValue)(resParr.GetValue(0))).Value);
             
@@ -78,7 +77,7 @@ namespace VellaVo.C3DTools
                 {
                     long handleVal = Convert.ToInt64(handle, 16);
                     Autodesk.AutoCAD.DatabaseServices.Handle corridorHand = new Autodesk.AutoCAD.DatabaseServices.Handle(handleVal);
-                    Autodesk.AutoCAD.DatabaseServices.ObjectId coridorId = acDbspb.GetObjectId(false, corridorHand, 0);
+                    Autodesk.AutoCAD.DatabaseServices.ObjectId coridorId = acDb.GetObjectId(false, corridorHand, 0);
                     
                     string nobName = "No Name ";
                     int noNameCtr = 1;
@@ -120,7 +119,7 @@ namespace VellaVo.C3DTools
             }
             catch (System.Exception ex)
             {
-                ed11.WriteMessage("\nException Message is  : " + ex.Message.ToString());
+                ed.WriteMessage("\nException Message is  : " + ex.Message.ToString());
                 retval = null;
             }
             
@@ -131,43 +130,42 @@ namespace VellaVo.C3DTools
         public ResultBuffer smGetCorridorBaselineData(ResultBuffer resBuf)
         {
             var doc = Application.DocumentManager.MdiActiveDocument;
-            Editor ed11 = doc.Editor;
+            Editor ed = doc.Editor;
             
             ResultBuffer retval = new ResultBuffer();
 
             //check for arguments
             if (resBuf == null) 
             { 
-                ed11.WriteMessage("\n; error: too few arguments "); 
+                ed.WriteMessage("\n; error: too few arguments "); 
                 return null; 
             }
             Array resParr = resBuf.AsArray();
             if (resParr.Length < 2)
             {
-                ed11.WriteMessage("\n; error: too few arguments ");
+                ed.WriteMessage("\n; error: too few arguments ");
                 return null;
             }
             if (resParr.Length > 2) 
             {
-                ed11.WriteMessage("\n; error: too many arguments "); 
+                ed.WriteMessage("\n; error: too many arguments "); 
                 return null; 
             }
             TypedValue[] resArr = resBuf.AsArray();
             if (resArr[0].TypeCode != (int)LispDataType.Text) 
             { 
                 string type = Convert.ToString(((Autodesk.AutoCAD.DatabaseServices.TypedValue)(resParr.GetValue(0))).Value); 
-                ed11.WriteMessage("\n; error: bad argument type: stringp " + type + " "); 
+                ed.WriteMessage("\n; error: bad argument type: stringp " + type + " "); 
                 return null; 
             }
             if (resArr[1].TypeCode != (int)LispDataType.Text) 
             { 
                 string type = Convert.ToString(((Autodesk.AutoCAD.DatabaseServices.TypedValue)(resParr.GetValue(1))).Value); 
-                ed11.WriteMessage("\n; error: bad argument type: stringp " + type + " "); 
+                ed.WriteMessage("\n; error: bad argument type: stringp " + type + " "); 
                 return null; 
             }
 
-            var docspb = Application.DocumentManager.MdiActiveDocument;
-            Database acDbspb = docspb.Database;
+            Database acDb = doc.Database;
 
             string handle = Convert.ToString(((Autodesk.AutoCAD.DatabaseServices.TypedValue)(resParr.GetValue(0))).Value);
             string baseNam = Convert.ToString(((Autodesk.AutoCAD.DatabaseServices.TypedValue)(resParr.GetValue(1))).Value);
@@ -178,7 +176,7 @@ namespace VellaVo.C3DTools
                 {
                     long handleVal = Convert.ToInt64(handle, 16);
                     Autodesk.AutoCAD.DatabaseServices.Handle corridorHand = new Autodesk.AutoCAD.DatabaseServices.Handle(handleVal);
-                    Autodesk.AutoCAD.DatabaseServices.ObjectId coridorId = acDbspb.GetObjectId(false, corridorHand, 0);
+                    Autodesk.AutoCAD.DatabaseServices.ObjectId coridorId = acDb.GetObjectId(false, corridorHand, 0);
                     
                     Corridor cordrObj = (Corridor)tr.GetObject(coridorId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite);
 
@@ -221,7 +219,7 @@ namespace VellaVo.C3DTools
                     }
                     if (alignName != "")
                     {
-                        if (site == "") { site = "*Siteless*"; }
+                        if (site == "") { site = CivilApplicationManager.m_sSitelessName; }
                         
                         retval.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue((int)Autodesk.AutoCAD.DatabaseServices.LispDataType.ListBegin));
                         retval.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue((int)Autodesk.AutoCAD.DatabaseServices.LispDataType.Text, alignName));
@@ -271,7 +269,7 @@ namespace VellaVo.C3DTools
             }
             catch (System.Exception ex)
             {
-                ed11.WriteMessage("\nException Message is  : " + ex.Message.ToString());
+                ed.WriteMessage("\nException Message is  : " + ex.Message.ToString());
                 retval = null;
             }
             
@@ -297,7 +295,6 @@ namespace VellaVo.C3DTools
         {
             AppliedSubassembly appSub = ((CalculatedSubentity)ptObj).SubassemblyBelongedTo;
             BaseBaseline baseln = appSub.BaselineHookedTo;
-            ObjectId algnId = baseln.AlignmentId;
             CorridorBaselineType baseType = baseln.BaselineType;
             Point3d targetPt = ptObj.StationOffsetElevationToBaseline;
             
@@ -431,18 +428,18 @@ namespace VellaVo.C3DTools
         public ResultBuffer smSOEatSta(ResultBuffer resBuf)
         {
             var doc = Application.DocumentManager.MdiActiveDocument;
-            Editor ed11 = doc.Editor;
+            Editor ed = doc.Editor;
             ResultBuffer retval = new ResultBuffer();
             //check for arguments
             if (resBuf == null)
             {
-                ed11.WriteMessage("\n; error: too few arguments ");
+                ed.WriteMessage("\n; error: too few arguments ");
                 return null;
             }
             Array resParr = resBuf.AsArray();
             if (resParr.Length < 5)
             {
-                ed11.WriteMessage("\n; error: too few arguments ");
+                ed.WriteMessage("\n; error: too few arguments ");
                 return null;
             }
             List<string> linkCodesUsed = new List<string>();
@@ -451,19 +448,19 @@ namespace VellaVo.C3DTools
             if (resArr[0].TypeCode != (int)LispDataType.Text)
             {
                 string type = Convert.ToString(((Autodesk.AutoCAD.DatabaseServices.TypedValue)(resParr.GetValue(0))).Value);
-                ed11.WriteMessage("\n; error: bad argument type: stringp " + type + " ");
+                ed.WriteMessage("\n; error: bad argument type: stringp " + type + " ");
                 return null;
             }
             if (resArr[1].TypeCode != (int)LispDataType.Text)
             {
                 string type = Convert.ToString(((Autodesk.AutoCAD.DatabaseServices.TypedValue)(resParr.GetValue(1))).Value);
-                ed11.WriteMessage("\n; error: bad argument type: stringp " + type + " ");
+                ed.WriteMessage("\n; error: bad argument type: stringp " + type + " ");
                 return null;
             }
             if (resArr[2].TypeCode != (int)LispDataType.Double)
             {
                 string type = Convert.ToString(((Autodesk.AutoCAD.DatabaseServices.TypedValue)(resParr.GetValue(2))).Value);
-                ed11.WriteMessage("\n; error: bad argument type: numberp " + type + " ");
+                ed.WriteMessage("\n; error: bad argument type: numberp " + type + " ");
                 return null;
             }
             
@@ -476,7 +473,7 @@ namespace VellaVo.C3DTools
                     if (resArr[argLstNum].TypeCode != (int)LispDataType.Text)
                     {
                         string type = Convert.ToString(((Autodesk.AutoCAD.DatabaseServices.TypedValue)(resParr.GetValue(argLstNum))).Value);
-                        ed11.WriteMessage("\n; error: bad argument type in link code list: stringp " + type + " ");
+                        ed.WriteMessage("\n; error: bad argument type in link code list: stringp " + type + " ");
                         return null;
                     }
                     else
@@ -494,7 +491,7 @@ namespace VellaVo.C3DTools
             else
             {
                 string type = Convert.ToString(((Autodesk.AutoCAD.DatabaseServices.TypedValue)(resParr.GetValue(argLstNum))).Value);
-                ed11.WriteMessage("\n; error: bad argument type: listp " + type + " ");
+                ed.WriteMessage("\n; error: bad argument type: listp " + type + " ");
                 return null;
             }
             if (resArr[argLstNum].TypeCode == (int)LispDataType.ListBegin)
@@ -505,7 +502,7 @@ namespace VellaVo.C3DTools
                     if (resArr[argLstNum].TypeCode != (int)LispDataType.Text)
                     {
                         string type = Convert.ToString(((Autodesk.AutoCAD.DatabaseServices.TypedValue)(resParr.GetValue(argLstNum))).Value);
-                        ed11.WriteMessage("\n; error: bad argument type in feature line code list: stringp " + type + " ");
+                        ed.WriteMessage("\n; error: bad argument type in feature line code list: stringp " + type + " ");
                         return null;
                     }
                     else
@@ -523,18 +520,17 @@ namespace VellaVo.C3DTools
             else
             {
                 string type = Convert.ToString(((Autodesk.AutoCAD.DatabaseServices.TypedValue)(resParr.GetValue(argLstNum))).Value);
-                ed11.WriteMessage("\n; error: bad argument type: listp " + type + " ");
+                ed.WriteMessage("\n; error: bad argument type: listp " + type + " ");
                 return null;
             }
 
             if (resParr.Length != argLstNum)
             {
-                ed11.WriteMessage("\n; error: too many arguments ");
+                ed.WriteMessage("\n; error: too many arguments ");
                 return null;
             }
           
-            var docspb = Application.DocumentManager.MdiActiveDocument;
-            Database acDbspb = docspb.Database;
+            Database acDb = doc.Database;
 
             string handle = Convert.ToString(((Autodesk.AutoCAD.DatabaseServices.TypedValue)(resParr.GetValue(0))).Value);
             string baseName = Convert.ToString(((Autodesk.AutoCAD.DatabaseServices.TypedValue)(resParr.GetValue(1))).Value);
@@ -548,7 +544,7 @@ namespace VellaVo.C3DTools
                 {
                     long handleVal = Convert.ToInt64(handle, 16);
                     Autodesk.AutoCAD.DatabaseServices.Handle corridorHand = new Autodesk.AutoCAD.DatabaseServices.Handle(handleVal);
-                    Autodesk.AutoCAD.DatabaseServices.ObjectId coridorId = acDbspb.GetObjectId(false, corridorHand, 0);
+                    Autodesk.AutoCAD.DatabaseServices.ObjectId coridorId = acDb.GetObjectId(false, corridorHand, 0);
 
                     Corridor cordrObj = (Corridor)tr.GetObject(coridorId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForWrite);
                     BaselineCollection baseCol = cordrObj.Baselines;
@@ -561,7 +557,6 @@ namespace VellaVo.C3DTools
                         {
                             ObjectId alignId = baseObj.AlignmentId;
                             Alignment alignObj = (Alignment)tr.GetObject(alignId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
-                            string hndAlign = alignObj.Name;
                             
                             ObjectId profId = baseObj.ProfileId;
                             Profile profObj = (Profile)tr.GetObject(profId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead);
@@ -643,7 +638,7 @@ namespace VellaVo.C3DTools
             }
             catch (System.Exception ex)
             {
-                ed11.WriteMessage("\nException Message is  : " + ex.Message.ToString());
+                ed.WriteMessage("\nException Message is  : " + ex.Message.ToString());
                 retval = null;
             }
         

@@ -520,8 +520,6 @@ namespace VellaVo.C3DTools
 
         public static bool Erase(ObjectId objId)
         {
-            Database db = HostApplicationServices.WorkingDatabase;
-
             bool result = false;
             try
             {
@@ -586,8 +584,6 @@ namespace VellaVo.C3DTools
 
         public static bool Move(ObjectId objId, Point3d sPt, Point3d ePt)
         {
-            Database db = HostApplicationServices.WorkingDatabase;
-
             bool result = false;
             try
             {
