@@ -4,7 +4,7 @@ using Xunit;
 
 namespace VellaVo.C3DTools.Tests
 {
-    // COGO points and point groups (C3DCOGOPoints.cs, C3DPipeNetworks.cs) and the pipe layer commands (SMdLayers.cs).
+    // COGO points and point groups (C3DCOGOPoints.cs, C3DPipeNetworks.cs) and the pipe layer commands (Layers.cs).
     public class PointTests : DrawingTest
     {
         [Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace VellaVo.C3DTools.Tests
 {
-    // The pressure pipe LISP functions of VellaVoC3DDataXpC3DPressurePipes.cs.
+    // The pressure pipe LISP functions of C3DPressurePipes.cs.
     public class PressurePipeTests : DrawingTest
     {
         private string Call(string function, string handle, string rest = "")
