@@ -79,7 +79,7 @@ namespace VellaVo.C3DTools
                     Autodesk.AutoCAD.DatabaseServices.Handle corridorHand = new Autodesk.AutoCAD.DatabaseServices.Handle(handleVal);
                     Autodesk.AutoCAD.DatabaseServices.ObjectId coridorId = acDb.GetObjectId(false, corridorHand, 0);
                     
-                    string nobName = "No Name ";
+                    string noNamePrefix = "No Name ";
                     int noNameCtr = 1;
                     List<string> baseNamLst = new List<string>();
                     
@@ -92,7 +92,7 @@ namespace VellaVo.C3DTools
                         if (baseName == "")
                         {
                             string ctrStr = noNameCtr.ToString();
-                            baseName = nobName + ctrStr;
+                            baseName = noNamePrefix + ctrStr;
                             baseNamLst.Add(baseName);
                             noNameCtr = 1 + noNameCtr;
                         }
@@ -377,8 +377,8 @@ namespace VellaVo.C3DTools
                         int flptCnt = flptCol.Count;
                         
                         int flptNum = 0;
-                        Point3d fltgtNts = new Point3d();
-                        Boolean ckpstRcd = false;
+                        Point3d flPt = new Point3d();
+                        Boolean staFound = false;
                         
                         while (flptNum < flptCnt)
                         {
@@ -387,9 +387,9 @@ namespace VellaVo.C3DTools
                             
                             if (Math.Abs(curSt - sta) < .00001)
                             {
-                                fltgtNts = flpt.XYZ;
+                                flPt = flpt.XYZ;
                                 flptNum = flptCnt;
-                                ckpstRcd = true;
+                                staFound = true;
                             }
                             else if (sta < curSt)
                             {
@@ -397,22 +397,22 @@ namespace VellaVo.C3DTools
                             }
                             else { flptNum = flptNum + 1; }
 
-                            if (ckpstRcd)
+                            if (staFound)
                             {
                                 double staUsed = 0.0;
                                 double off = 0.0;
-                                algnObj.StationOffset(fltgtNts.X, fltgtNts.Y, ref staUsed, ref off);
+                                algnObj.StationOffset(flPt.X, flPt.Y, ref staUsed, ref off);
                                 
                                 double roundX = Convert.ToDouble(staUsed.ToString("F5"));
                                 double roundY = Convert.ToDouble(off.ToString("F5"));
-                                double roundZ = Convert.ToDouble(fltgtNts.Z.ToString("F5"));
+                                double roundZ = Convert.ToDouble(flPt.Z.ToString("F5"));
                                 
-                                Point3d fltargNts = new Point3d(roundX, roundY, roundZ);
+                                Point3d soePt = new Point3d(roundX, roundY, roundZ);
                                 PointWCode SOEptc = new PointWCode(roundX, roundY, roundZ, flCode);
 
-                                if (!SOELst.Contains(fltargNts))
+                                if (!SOELst.Contains(soePt))
                                 {
-                                    SOELst.Add(fltargNts);
+                                    SOELst.Add(soePt);
                                     SOECLst.Add(SOEptc);
                                 }
                             }
@@ -610,7 +610,7 @@ namespace VellaVo.C3DTools
 
                     if (0 < SOECLst.Count)
                     {
-                        var sort1 = from p in SOECLst
+                        var sortedByOffset = from p in SOECLst
                                     orderby p.Y ascending
                                     select p;
                         
@@ -620,13 +620,13 @@ namespace VellaVo.C3DTools
 
                         retval.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue((int)Autodesk.AutoCAD.DatabaseServices.LispDataType.ListBegin));
 
-                        foreach (PointWCode sort1Pt in sort1)
+                        foreach (PointWCode soePtc in sortedByOffset)
                         {
                             retval.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue((int)Autodesk.AutoCAD.DatabaseServices.LispDataType.ListBegin));
-                            retval.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue((int)Autodesk.AutoCAD.DatabaseServices.LispDataType.Double, sort1Pt.X));
-                            retval.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue((int)Autodesk.AutoCAD.DatabaseServices.LispDataType.Double, sort1Pt.Y));
-                            retval.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue((int)Autodesk.AutoCAD.DatabaseServices.LispDataType.Double, sort1Pt.Z));
-                            retval.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue((int)Autodesk.AutoCAD.DatabaseServices.LispDataType.Text, sort1Pt.code));
+                            retval.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue((int)Autodesk.AutoCAD.DatabaseServices.LispDataType.Double, soePtc.X));
+                            retval.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue((int)Autodesk.AutoCAD.DatabaseServices.LispDataType.Double, soePtc.Y));
+                            retval.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue((int)Autodesk.AutoCAD.DatabaseServices.LispDataType.Double, soePtc.Z));
+                            retval.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue((int)Autodesk.AutoCAD.DatabaseServices.LispDataType.Text, soePtc.code));
                             retval.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue((int)Autodesk.AutoCAD.DatabaseServices.LispDataType.ListEnd));
                         }
                         retval.Add(new Autodesk.AutoCAD.DatabaseServices.TypedValue((int)Autodesk.AutoCAD.DatabaseServices.LispDataType.ListEnd));
