@@ -162,8 +162,8 @@ namespace VellaVo.C3DTools
                         try
                         {
                             Alignment alnm = trans.GetObject(algnId, OpenMode.ForRead) as Alignment;
-                            string aName = alnm.SiteName;
-                            if (aName == siteName)
+                            string algnSite = alnm.SiteName;
+                            if (algnSite == siteName)
                             {
                                 algnLst.Add(alnm.Name);
                             }
@@ -260,15 +260,15 @@ namespace VellaVo.C3DTools
                 {
                     if (siteName.Equals(CivilApplicationManager.m_sSitelessName))
                     {
-                        foreach (ObjectId plnId in slAlgnIds)
+                        foreach (ObjectId algnId in slAlgnIds)
                         {
                             try
                             {
-                                Alignment alnm = trans.GetObject(plnId, OpenMode.ForRead) as Alignment;
+                                Alignment alnm = trans.GetObject(algnId, OpenMode.ForRead) as Alignment;
                                 if (alnm.Name == algnName)
                                 {
                                     trans.Commit();
-                                    return plnId;
+                                    return algnId;
                                 }
                             }
                             catch { }
@@ -276,15 +276,15 @@ namespace VellaVo.C3DTools
                     }
                     else if (C3DSite.Exists(siteName))
                     {
-                        foreach (ObjectId plnId in algnIds)
+                        foreach (ObjectId algnId in algnIds)
                         {
                             try
                             {
-                                Alignment alnm = trans.GetObject(plnId, OpenMode.ForRead) as Alignment;
+                                Alignment alnm = trans.GetObject(algnId, OpenMode.ForRead) as Alignment;
                                 if (alnm.Name == algnName && alnm.SiteName == siteName )
                                 {
                                     trans.Commit();
-                                    return plnId;
+                                    return algnId;
                                 }
                             }
                             catch { }
