@@ -18,12 +18,6 @@ namespace Autodesk.Civil.DatabaseServices
         Spiral = 259
     }
 
-    public enum ProfileType
-    {
-        EG = 0,
-        FG = 1
-    }
-
     internal static class Drawing
     {
         // Puts an entity into the drawing's model space.
@@ -354,16 +348,14 @@ namespace Autodesk.Civil.DatabaseServices
 
     public class Profile : Entity
     {
-        private Profile(string name, ObjectId alignmentId, ProfileType type)
+        private Profile(string name, ObjectId alignmentId)
         {
             Name = name;
             AlignmentId = alignmentId;
-            ProfileType = type;
         }
 
         public string Name { get; set; }
         public ObjectId AlignmentId { get; }
-        public ProfileType ProfileType { get; }
         public double Offset { get; private set; }
         public ProfilePVICollection PVIs { get; } = new ProfilePVICollection();
 
@@ -400,7 +392,7 @@ namespace Autodesk.Civil.DatabaseServices
             string layerName, string styleName, string labelSetName)
         {
             Alignment alignment = FindAlignment(document, alignmentName);
-            return Drawing.Append(document.Database, new Profile(profileName, alignment.ObjectId, ProfileType.FG) { Layer = layerName });
+            return Drawing.Append(document.Database, new Profile(profileName, alignment.ObjectId) { Layer = layerName });
         }
 
         // The surface's elevations at the offset: at the start and end stations and at each alignment entity's start between them.
@@ -413,7 +405,7 @@ namespace Autodesk.Civil.DatabaseServices
             {
                 throw new ArgumentException("No surface " + surfaceName + ".");
             }
-            Profile profile = new Profile(profileName, alignment.ObjectId, ProfileType.EG) { Layer = layerName, Offset = offset };
+            Profile profile = new Profile(profileName, alignment.ObjectId) { Layer = layerName, Offset = offset };
             List<double> stations = new List<double> { startStation };
             stations.AddRange(alignment.Entities.Select(e => e.StartStation).Where(s => startStation < s && s < endStation));
             stations.Add(endStation);
