@@ -327,7 +327,6 @@ namespace VellaVo.C3DTools
                             //for pruAlignment and straight
                         else if (dbo.GetType() == typeof(Polyline))
                         {
-
                             radius = 0;
                             staAng = C3DPressurePipes.smAngle(startPnt, endPnt);
                             Point2d sPnt = new Point2d(startPnt.X, startPnt.Y);
@@ -623,7 +622,6 @@ namespace VellaVo.C3DTools
 
                     Point3d closPnt = new Point3d();
                     //get the entities explodes
-
                     List<DBObject> dbObjects = PipeExplode(acEnt);
 
                     foreach (DBObject dbo in dbObjects)

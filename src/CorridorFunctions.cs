@@ -377,7 +377,7 @@ namespace VellaVo.C3DTools
                         int flptCnt = flptCol.Count;
                         
                         int flptNum = 0;
-                        Point3d flPt = new Point3d();
+                        Point3d foundXYZ = new Point3d();
                         Boolean staFound = false;
                         
                         while (flptNum < flptCnt)
@@ -387,7 +387,7 @@ namespace VellaVo.C3DTools
                             
                             if (Math.Abs(curSt - sta) < .00001)
                             {
-                                flPt = flpt.XYZ;
+                                foundXYZ = flpt.XYZ;
                                 flptNum = flptCnt;
                                 staFound = true;
                             }
@@ -401,11 +401,11 @@ namespace VellaVo.C3DTools
                             {
                                 double staUsed = 0.0;
                                 double off = 0.0;
-                                algnObj.StationOffset(flPt.X, flPt.Y, ref staUsed, ref off);
+                                algnObj.StationOffset(foundXYZ.X, foundXYZ.Y, ref staUsed, ref off);
                                 
                                 double roundX = Convert.ToDouble(staUsed.ToString("F5"));
                                 double roundY = Convert.ToDouble(off.ToString("F5"));
-                                double roundZ = Convert.ToDouble(flPt.Z.ToString("F5"));
+                                double roundZ = Convert.ToDouble(foundXYZ.Z.ToString("F5"));
                                 
                                 Point3d soePt = new Point3d(roundX, roundY, roundZ);
                                 PointWCode SOEptc = new PointWCode(roundX, roundY, roundZ, flCode);
