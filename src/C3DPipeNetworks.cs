@@ -508,14 +508,14 @@ namespace VellaVo.C3DTools
 
             if ( tVal[1].TypeCode != (int)LispDataType.Double )
             {
-                String fStrObj1 = Convert.ToString( ( (TypedValue)resArray.GetValue( 0 ) ).Value );
+                String fStrObj1 = Convert.ToString( ( (TypedValue)resArray.GetValue( 1 ) ).Value );
                 ed.WriteMessage( "\n; error: bad argument type: numberp: \n" + fStrObj1 + "\" " );
                 return null;
             }
 
             if ( tVal[2].TypeCode != (int)LispDataType.Double )
             {
-                String fStrObj2 = Convert.ToString( ( (TypedValue)resArray.GetValue( 0 ) ).Value );
+                String fStrObj2 = Convert.ToString( ( (TypedValue)resArray.GetValue( 2 ) ).Value );
                 ed.WriteMessage( "\n; error: bad argument type: numberp: \n" + fStrObj2 + "\" " );
                 return null;
             }
@@ -565,6 +565,7 @@ namespace VellaVo.C3DTools
                     {
                         Line line = new Line( pstaPnt, peEntPnt );
                         cntpnt = line.GetClosestPointTo( inPnt, vec, false );
+                        line.Dispose();
                     }
                     else
                     {
@@ -605,6 +606,7 @@ namespace VellaVo.C3DTools
                         cntpnt = arc.GetClosestPointTo( inPnt, false );
 
                         double distInvert = arc.GetDistAtPoint( cntpnt );
+                        arc.Dispose();
                         double L2 = opPipe.Length2DCenterToCenter;
 
                         if ( ( pstaPnt.X == stAPnt.X ) && ( pstaPnt.Y == stAPnt.Y ) )
@@ -695,7 +697,7 @@ namespace VellaVo.C3DTools
             if ( ( tVal[1].TypeCode != (int)LispDataType.Point3d )
                  && ( tVal[1].TypeCode != (int)LispDataType.Point2d ) )
             {
-                String fStrObj = Convert.ToString( ( (TypedValue)resArray.GetValue( 0 ) ).Value );
+                String fStrObj = Convert.ToString( ( (TypedValue)resArray.GetValue( 1 ) ).Value );
                 ed.WriteMessage( "\n; error: bad argument type: listp \"" + fStrObj + "\" " );
                 return null;
             }
@@ -1502,7 +1504,7 @@ namespace VellaVo.C3DTools
                 if ( ( tVal[i].TypeCode != (int)LispDataType.Text )
                     )
                 {
-                    String fStrObj2 = Convert.ToString( ( (TypedValue)resArray.GetValue( 0 ) ).Value );
+                    String fStrObj2 = Convert.ToString( ( (TypedValue)resArray.GetValue( i ) ).Value );
                     ed.WriteMessage( "\n; error: bad argument type: stringp " + fStrObj2 + " " );
                     return false;
                 }

@@ -335,6 +335,7 @@ namespace VellaVo.C3DTools
                             length2d = sPnt.GetDistanceTo(ePnt);
                             length3d = startPnt.DistanceTo(endPnt);
                         }
+                        dbo.Dispose();
 
 
                     }
@@ -343,8 +344,8 @@ namespace VellaVo.C3DTools
                     // exclude pipe casing to get the correct inside and outside end elevations
                     double gap = -(innerDia / 2);
 
-                    double sInTopPnt = startElev + gap;
-                    double eInTopPnt = endElev + gap;
+                    double sInBotPnt = startElev + gap;
+                    double eInBotPnt = endElev + gap;
 
                     gap = (outerDia / 2);
                     double sOutTopPnt = startElev + gap;
@@ -371,10 +372,10 @@ namespace VellaVo.C3DTools
 
                     rb.Add(new TypedValue((int)LispDataType.Double, sOutTopPnt));
                     rb.Add(new TypedValue((int)LispDataType.Double, startElev));
-                    rb.Add(new TypedValue((int)LispDataType.Double, sInTopPnt));
+                    rb.Add(new TypedValue((int)LispDataType.Double, sInBotPnt));
                     rb.Add(new TypedValue((int)LispDataType.Double, eOutTopPnt));
                     rb.Add(new TypedValue((int)LispDataType.Double, endElev));
-                    rb.Add(new TypedValue((int)LispDataType.Double, eInTopPnt));
+                    rb.Add(new TypedValue((int)LispDataType.Double, eInBotPnt));
 
                     rb.Add(new TypedValue((int)LispDataType.Double, radius));
                     rb.Add(new TypedValue((int)LispDataType.Double, staAng));
@@ -412,6 +413,7 @@ namespace VellaVo.C3DTools
                 if (ent1.GetType() == typeof(BlockReference))
                 {
                     dboList.AddRange(PipeExplode(ent1));
+                    ent1.Dispose();
                 }
                 else
                 {
@@ -464,14 +466,14 @@ namespace VellaVo.C3DTools
             }
             if (!(args[1].TypeCode == (int)LispDataType.Double))
             {
-                String smStrArg0 = System.Convert.ToString(((TypedValue)smArray.GetValue(0)).Value);
+                String smStrArg0 = System.Convert.ToString(((TypedValue)smArray.GetValue(1)).Value);
 
                 ed.WriteMessage("\n; error: bad argument type: numberp \"" + smStrArg0 + "\" ");
                 return false;
             }
             if (!(args[2].TypeCode == (int)LispDataType.Double))
             {
-                String smStrArg0 = System.Convert.ToString(((TypedValue)smArray.GetValue(0)).Value);
+                String smStrArg0 = System.Convert.ToString(((TypedValue)smArray.GetValue(2)).Value);
 
                 ed.WriteMessage("\n; error: bad argument type: numberp \"" + smStrArg0 + "\" ");
                 return false;
@@ -565,14 +567,14 @@ namespace VellaVo.C3DTools
             }
             if (!(args[1].TypeCode == (int)LispDataType.Double))
             {
-                String smStrArg0 = System.Convert.ToString(((TypedValue)smArray.GetValue(0)).Value);
+                String smStrArg0 = System.Convert.ToString(((TypedValue)smArray.GetValue(1)).Value);
 
                 ed.WriteMessage("\n; error: bad argument type: numberp \"" + smStrArg0 + "\" ");
                 return null;
             }
             if (!(args[2].TypeCode == (int)LispDataType.Double))
             {
-                String smStrArg0 = System.Convert.ToString(((TypedValue)smArray.GetValue(0)).Value);
+                String smStrArg0 = System.Convert.ToString(((TypedValue)smArray.GetValue(2)).Value);
 
                 ed.WriteMessage("\n; error: bad argument type: numberp \"" + smStrArg0 + "\" ");
                 return null;
@@ -648,6 +650,10 @@ namespace VellaVo.C3DTools
                             closPnt = arc.GetClosestPointTo(pntAt, false);
                             distAtPnt = arc.GetDistAtPoint(closPnt);
                             topPnt = arc.StartPoint;
+                            if (arc != dbo)
+                            {
+                                arc.Dispose();
+                            }
                         }
 
                             //for pruAlignment and straight
@@ -658,6 +664,7 @@ namespace VellaVo.C3DTools
                             distAtPnt = pl.GetDistAtPoint(closPnt);
                             topPnt = pl.StartPoint;
                         }
+                        dbo.Dispose();
                     }
 
 

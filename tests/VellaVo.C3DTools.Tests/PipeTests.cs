@@ -29,8 +29,8 @@ namespace VellaVo.C3DTools.Tests
             Assert.Equal("; error: too many arguments \nnil", Host.Run("(smGetPipeData \"1\" \"2\")"));
             Assert.Equal("; error: bad argument type: stringp 1 \nnil", Host.Run("(smGetPipeData 1)"));
             Assert.Equal("; error: too few arguments \nnil", Host.Run("(smGetPipeElevAt \"1\" 1.0)"));
-            Assert.Equal("; error: bad argument type: numberp: \n1\" \nnil", Host.Run("(smGetPipeElevAt \"1\" 1 2.0)"));
-            Assert.Equal("; error: bad argument type: listp \"1\" \nnil", Host.Run("(smGetPipeNear \"1\" 2.0)"));
+            Assert.Equal("; error: bad argument type: numberp: \n1\" \nnil", Host.Run("(smGetPipeElevAt \"9\" 1 2.0)"));
+            Assert.Equal("; error: bad argument type: listp \"2\" \nnil", Host.Run("(smGetPipeNear \"9\" 2.0)"));
             Assert.Equal("; error: too many arguments \nnil", Host.Run("(smSetPipeElev \"1\" 1.0 2.0 3.0)"));
             Assert.Equal("; error: bad argument type: 2D/3D point: 2 \nnil", Host.Run("(smSetPipePoint \"1\" (1 2) 2)"));
             Assert.Equal("; error: too few arguments \nnil", Host.Run("(smGetStructureData)"));

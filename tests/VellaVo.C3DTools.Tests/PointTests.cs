@@ -45,7 +45,7 @@ namespace VellaVo.C3DTools.Tests
         public void PointGroupArgumentsAreChecked()
         {
             Assert.Equal("; error: too few arguments \nnil", Host.Run("(smSetPointGroups \"Trees\")"));
-            Assert.Equal("; error: bad argument type: stringp  \nnil", Host.Run("(smSetPointGroups '(\"Trees\" 5))"));
+            Assert.Equal("; error: bad argument type: stringp 5 \nnil", Host.Run("(smSetPointGroups '(\"Trees\" 5))"));
             Assert.Equal("; error: too many arguments \nnil", Host.Run("(smGetPointGroups \"Trees\")"));
         }
 

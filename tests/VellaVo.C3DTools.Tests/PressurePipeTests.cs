@@ -34,9 +34,9 @@ namespace VellaVo.C3DTools.Tests
             Assert.Equal("; error: too many arguments \nnil", Host.Run("(smGetPPipeData \"1\" \"2\")"));
             Assert.Equal("; error: bad argument type: stringp 1 \nnil", Host.Run("(smGetPPipeData 1)"));
             Assert.Equal("; error: too few arguments \nnil", Host.Run("(smSetPPipeElev \"1\" 1.0)"));
-            Assert.Equal("; error: bad argument type: numberp \"1\" \nnil", Host.Run("(smSetPPipeElev \"1\" 1 2.0)"));
+            Assert.Equal("; error: bad argument type: numberp \"1\" \nnil", Host.Run("(smSetPPipeElev \"9\" 1 2.0)"));
             Assert.Equal("; error: too many arguments \nnil", Host.Run("(smGetPPipeElevAt \"1\" 1.0 2.0 3.0)"));
-            Assert.Equal("; error: bad argument type: numberp \"1\" \nnil", Host.Run("(smGetPPipeElevAt \"1\" 1.0 \"2\")"));
+            Assert.Equal("; error: bad argument type: numberp \"2\" \nnil", Host.Run("(smGetPPipeElevAt \"1\" 1.0 \"2\")"));
             Assert.Equal("; error: too few arguments  \nnil", Host.Run("(smGetPPipeNameDesc \"1\" \"a\")"));
             Assert.Equal("; error: bad argument type: stringp 1 \nnil", Host.Run("(smGetPPipeNameDesc \"1\" \"a\" 2)"));
         }
