@@ -494,6 +494,11 @@ namespace VellaVo.C3DTools
                 ed.WriteMessage("\n; error: bad argument type: listp " + type + " ");
                 return null;
             }
+            if (resArr.Length == argLstNum)
+            {
+                ed.WriteMessage("\n; error: too few arguments ");
+                return null;
+            }
             if (resArr[argLstNum].TypeCode == (int)LispDataType.ListBegin)
             {
                 argLstNum++;

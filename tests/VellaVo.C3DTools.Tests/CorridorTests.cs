@@ -59,6 +59,7 @@ namespace VellaVo.C3DTools.Tests
             Assert.Equal("; error: bad argument type: listp ETW \nnil", Call("smSOEatSta", " \"Baseline (1)\" 25.0 \"ETW\" nil"));
             Assert.Equal("; error: bad argument type: numberp 25 \nnil", Call("smSOEatSta", " \"Baseline (1)\" 25 nil nil"));
             Assert.Equal("; error: too few arguments \nnil", Call("smSOEatSta", " \"Baseline (1)\" 25.0 nil"));
+            Assert.Equal("; error: too few arguments \nnil", Call("smSOEatSta", " \"Baseline (1)\" 25.0 '(\"ETW\")"));
             Assert.Equal("; error: too many arguments \nnil", Call("smSOEatSta", " \"Baseline (1)\" 25.0 nil nil nil"));
         }
     }
