@@ -45,7 +45,6 @@ namespace VellaVo.C3DTools
             else if (SMCOSanpCk == -1 && SMCOSanpCk != SMCOSnap)
             {
                 SMCOSnap = curOSnap;
-                qCn = false;
             }
             SMCOSanpCk = newOSnap;
             if (qCn | Force)

@@ -178,6 +178,8 @@ namespace VellaVo.C3DTools.Tests
         {
             Assert.Equal(23.1, SMTools.AutoCADVersion(), 12);
             Assert.Equal(3, SMTools.GetColorId(3).ColorIndex);
+            Assert.Equal(1, SMTools.smOsmode(1, false));
+            Assert.Equal((short)1, Application.GetSystemVariable("OSMODE"));
             Assert.Equal(0, SMTools.smOsmode(0, true));
             Assert.Equal((short)0, Application.GetSystemVariable("OSMODE"));
             Assert.Equal(0, SMTools.smOsmode(0, false));
