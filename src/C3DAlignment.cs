@@ -536,8 +536,12 @@ namespace VellaVo.C3DTools
             settingsStation.Precision.Value = 8;
 
             double station2 = station;
-            string stationString = algn.GetStationStringWithEquations(station);
-            station2 = Convert.ToDouble(stationString);
+            try
+            {
+                string stationString = algn.GetStationStringWithEquations(station);
+                station2 = Convert.ToDouble(stationString);
+            }
+            catch{}
 
             settingsStation.Format.Value = orgStationType;
             settingsStation.Format.Locked = lockFormat;

@@ -265,11 +265,13 @@ namespace VellaVo.C3DTools
                 catch (System.Exception ex)
                 {
                     string message = ex.Message;
+                    editor.WriteMessage("\n; error: " + message);
+                    resPoints = new ResultBuffer();
                 }
                 tr.Commit();
             }
 
-            if (resPoints == new ResultBuffer())
+            if (resPoints.AsArray().Length == 0)
                 resPoints = null;
             return resPoints;
         }
