@@ -40,7 +40,9 @@ namespace VellaVo.C3DTools.Example
             {
                 TextStyleTable styles = (TextStyleTable)tr.GetObject(db.TextStyleTableId, OpenMode.ForWrite);
                 Note("TextStyle", "Standard", styles["Standard"]);
-                Note("TextStyle", "Notes", styles.Add(new TextStyleTableRecord { Name = "Notes", TextSize = 2.5, ObliquingAngle = 0.25, XScale = 0.8 }));
+                TextStyleTableRecord notes = new TextStyleTableRecord { Name = "Notes", TextSize = 2.5, ObliquingAngle = 0.25, XScale = 0.8 };
+                Note("TextStyle", "Notes", styles.Add(notes));
+                tr.AddNewlyCreatedDBObject(notes, true);
                 tr.Commit();
             }
             SMTools.SetDwg("SiteName", "North");
